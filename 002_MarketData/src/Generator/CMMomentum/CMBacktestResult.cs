@@ -1,0 +1,21 @@
+using Axiom.Core;
+using MarketData.Utils;
+using static MarketData.Generator.Log;
+
+namespace MarketData.Generator.CMMomentum
+{
+    /// <summary>
+    /// Outcome of a backtest run: the ending cash and whether it completed successfully.
+    /// </summary>
+    public class CMBacktestResult
+    {
+        public CMBacktestResult()
+        {
+
+        }
+
+        public double CashBalance { get; set; }
+
+        public bool Success { get; set; }
+    }
+}
