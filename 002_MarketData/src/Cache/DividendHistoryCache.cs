@@ -1,4 +1,3 @@
-using MarketData.BusinessLogic;
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
 using System;

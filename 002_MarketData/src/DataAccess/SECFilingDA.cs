@@ -7,7 +7,6 @@ using MarketData.MarketDataModel;
 using MySql.Data.MySqlClient;
 using MarketData.Utils;
 using MDTrace = MarketData.Utils.MarketDataTrace;
-using Axiom.Core;
 
 namespace MarketData.DataAccess
 {

@@ -6,7 +6,6 @@ using MySql.Data.MySqlClient;
 
 namespace MarketData.DataAccess
 {
-    using MarketData.DataConnection;
     using MarketData.MarketDataModel;
     using MarketData.Utils;
 

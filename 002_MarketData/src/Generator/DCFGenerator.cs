@@ -1,5 +1,4 @@
 using MarketData.DataAccess;
-using MarketData.Configuration;
 using MarketData.MarketDataModel;
 using MarketData.Numerical;
 using System;

@@ -5,7 +5,6 @@ using System.Threading;
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
 using MarketData.Utils;
-using MarketData.Yahoo;
 
 namespace MarketData.Helper
 {

@@ -6,7 +6,6 @@ using System.Threading;
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
 using MarketData.Utils;
-using MarketData.Yahoo;
 
 namespace MarketData.Helper
 {

@@ -6,10 +6,7 @@ using System.IO;
 
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
-using BelneVia.Utilities;
 
-using Axiom.Studies;
-using Axiom.Math;
 
 using MarketData.MarketDataModel;
 using MarketData.Integration;

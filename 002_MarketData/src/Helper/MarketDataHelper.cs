@@ -1,6 +1,5 @@
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
-using MarketData.Scrapers;
 using MarketData.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Axiom.Math;
 using MarketData.DataAccess;
 
 namespace MarketData.Utils

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Text;
-using Axiom.Math;
 using MySql.Data.MySqlClient;
 using MarketData.DataAccess;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MarketData.Utils;
-using static MarketData.Generator.Log;
 
 namespace MarketData.Generator.CMMomentum
 {

@@ -1,6 +1,4 @@
-using Axiom.Core;
 using MarketData.Utils;
-using static MarketData.Generator.Log;
 
 namespace MarketData.Generator.CMMomentum
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using MarketData.Utils;
 using MarketData.Generator;
 using MarketData.MarketDataModel;
-using MarketData.Sector;
 
 
 namespace MarketData.Generator.CMMomentum

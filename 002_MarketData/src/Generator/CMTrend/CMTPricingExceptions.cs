@@ -1,4 +1,3 @@
-using MarketData.Generator.Recommendations;
 using MarketData.MarketDataModel;
 using System.Collections.Generic;
 using MarketData.Utils;

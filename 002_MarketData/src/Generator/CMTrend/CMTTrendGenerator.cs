@@ -1,4 +1,3 @@
-using Axiom.Core;
 using MarketData.DataAccess;
 using MarketData.Generator.Indicators;
 using MarketData.MarketDataModel;

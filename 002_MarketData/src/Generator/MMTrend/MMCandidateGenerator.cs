@@ -8,7 +8,6 @@ using MarketData.MarketDataModel;
 using MarketData.Numerical;
 using MarketData.Generator.Indicators;
 using MarketData.Cache;
-using MarketData.Calendar;
 using MarketData.DataAccess;
 
 namespace MarketData.Generator.MMTrend

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using MarketData.MarketDataModel;
 using MarketData.DataAccess;
-using MarketData.Configuration;
 using MarketData.Utils;
 using MarketData.Cache;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MarketData.MarketDataModel;
 using MarketData.Utils;
-using MarketData.Configuration;
 using MarketData.DataAccess;
 using MarketData.Numerical;
 

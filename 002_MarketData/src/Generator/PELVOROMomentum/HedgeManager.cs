@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static MarketData.Utils.Utility;
 using MarketData.Utils;
-using MarketData.Solvers;
 using MarketData.Numerical;
-using MarketData.Generator.ModelGenerators;
 using MarketData.Generator.Model;
 
 namespace MarketData.Generator.PELVOROMomentum

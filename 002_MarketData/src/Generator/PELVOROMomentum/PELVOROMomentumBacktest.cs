@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using MarketData.Utils;
 using System.Configuration;
-using MarketData.Analysis.ModelAnalytics.PELVOROMomentum.ModelReports;
 using MarketData.DataAccess;
 using MarketData.Generator.Indicators;
-using MarketData.Generator.Reports;
 using MarketData.Numerical;
 using MarketData.MarketDataModel;
 using MarketData.Cache;
 using MarketData.Generator.Model;
-using MarketData.Generator.ModelGenerators;
-using MarketData.Analysis.ModelAnalytics.PELVOROMomentum;
 
 namespace MarketData.Generator.PELVOROMomentum
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using MarketData.Utils;
-using MarketData.DBToolkit;
 
 namespace MarketData.Generator.PELVOROMomentum
 {

@@ -1,16 +1,12 @@
-using MarketData.Applications;
 using MarketData.DataAccess;
-using MarketData.GenerateBarCharts;
 using MarketData.MarketDataModel;
 using MarketData.Numerical;
 using MarketData.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MarketData.Applications.AlpacaDemoHarness;
 using System.IO;
 using Newtonsoft.Json;
-using static MarketData.MarketDataModel.FactorReturns;
 using System.Security.Policy;
 using System.CodeDom;
 

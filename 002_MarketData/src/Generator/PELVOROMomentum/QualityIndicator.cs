@@ -1,7 +1,5 @@
 using MarketData.Cache;
 using MarketData.MarketDataModel;
-using MarketData.Selector;
-using MarketData.Selection;
 using MarketData.Utils;
 using System;
 using System.Linq;
