@@ -1,0 +1,4 @@
+CREATE TABLE IF NOT EXISTS MarketHolidays (
+  date DATE NOT NULL PRIMARY KEY,
+  description VARCHAR(128) NULL
+);
