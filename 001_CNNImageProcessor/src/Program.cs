@@ -1,6 +1,8 @@
 using System;
 using MarketData.Utils;
+using System.Configuration;
 using System.IO;
+using System.Linq;
 using MarketData.CNNProcessing;
 
 namespace CNNImageProcessor
@@ -23,7 +25,8 @@ namespace CNNImageProcessor
         {
             // One helper is reused for every file, and LoadImage replaces its image on each pass.
             ImageHelper helper = new ImageHelper();
-            string[] files = Directory.GetFiles(inputFolder, "*.jpg");
+            // Directory.GetFiles does not map backslashes under MONO_IOMAP, so the separators are made native.
+            string[] files = Directory.GetFiles(inputFolder.Replace('\\', Path.DirectorySeparatorChar), "*.jpg");
 
             foreach (string file in files)
             {
@@ -97,7 +100,8 @@ namespace CNNImageProcessor
             Stream stream = null;
 
             string path = "C:\\DeepLearningImageTests\\DeepLearningImageData\\Validation";
-            string[] files = Directory.GetFiles(path, "*.jpg");
+            // Directory.GetFiles does not map backslashes under MONO_IOMAP, so the separators are made native.
+            string[] files = Directory.GetFiles(path.Replace('\\', Path.DirectorySeparatorChar), "*.jpg");
             foreach(var file in files)
             {
                 //Load file
@@ -106,7 +110,7 @@ namespace CNNImageProcessor
                 stream = helper.ToStream();
 
                 //Predict
-                CNNClient client = new CNNClient("http://10.0.0.73:5000");
+                CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
                 // Each file is sent as its own request, and the result is printed next to its
                 // path.
                 string predictionVal = client.Predict(CNNClient.Model.RNN, stream);
@@ -121,7 +125,7 @@ namespace CNNImageProcessor
             Stream stream = helper.ToStream();
 
             //Predict
-            CNNClient client = new CNNClient("http://10.0.0.73:5000");
+            CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
             Stream imagestream = client.ProcessImage(stream);
             // The helper is reloaded from the service response, so the saved file holds the
             // processed image, not the input.
@@ -147,7 +151,7 @@ namespace CNNImageProcessor
                 Stream stream = helper.ToStream();
 
                 //Predict
-                CNNClient client = new CNNClient("http://10.0.0.73:5000");
+                CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
                 Stream imagestream = client.ProcessImage(stream);
                 helper.LoadImage(imagestream);
 
@@ -174,7 +178,7 @@ namespace CNNImageProcessor
                 Stream stream = helper.ToStream();
 
                 //Predict
-                CNNClient client = new CNNClient("http://10.0.0.73:5000");
+                CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
                 Stream imagestream = client.ProcessImage(stream);
                 helper.LoadImage(imagestream);
 
@@ -186,11 +190,12 @@ namespace CNNImageProcessor
 
 
         /// <summary>
-        /// Main runs nothing; one of the static methods above has to be called from here to do any
-        /// work.
+        /// Runs the job that the first argument names, with the arguments that follow (folders) as its arguments.
         /// </summary>
         static void Main(string[] args)
         {
+            string[] folders = args.Skip(1).ToArray();
+            typeof(Program).GetMethod(args[0], folders.Select(x => typeof(string)).ToArray()).Invoke(null, folders);
         }
     }
 }

@@ -2,6 +2,7 @@ using MarketData.MarketDataModel;
 using MarketData.Utils;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Text;
 
@@ -201,7 +202,7 @@ namespace MarketData.CNNProcessing
         public static void TestPredictAPI()
         {
             string fileName = @"C:\boneyard\DeepLearning\TestPredictAPIOutput\outputcases_europa.csv";
-            CNNClient client = new CNNClient("http://10.0.0.73:5000");
+            CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
 
             // Stops before any file is touched when the server does not answer, so an earlier
             // output file is kept.

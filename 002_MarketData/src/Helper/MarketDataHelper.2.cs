@@ -6,6 +6,7 @@ using System.IO;
 
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
+using HtmlAgilityPack;
 
 
 using MarketData.MarketDataModel;
@@ -436,6 +437,109 @@ namespace MarketData.Helper
             }
         }
 
+        /// <summary>
+        /// Get Balance Sheet from NASDAQ WEBSITE
+        /// </summary>
+        public static List<BalanceSheet> GetBalanceSheetNASDAQ(string symbol, BalanceSheet.PeriodType periodType)
+        {
+            List<BalanceSheet> balanceSheets = new List<BalanceSheet>();
+            HttpNetResponse resp = null;
+            // NASDAQ reports figures in thousands, as on the income statement.
+            double conversion = 1000.0;
+            try
+            {
+                StringBuilder req = new StringBuilder();
+                req.Append("https://api.nasdaq.com/api/company/").Append(symbol).Append("/financials");
+                if (periodType.Equals(BalanceSheet.PeriodType.Annual))
+                    req.Append("");
+                else
+                    req.Append("?frequency=2");
+                string request = req.ToString();
+                resp = HttpNetRequest.GetRequestNoEncodingV4(request);
+                if (!resp.Success)
+                    return balanceSheets;
+                JObject financeObj = JObject.Parse(resp.ResponseString);
+                JToken jsonPath = null;
+                if ((jsonPath = financeObj.SelectToken("data.balanceSheetTable.headers")) == null)
+                {
+                    string emessage = "unknown";
+                    jsonPath = financeObj.SelectToken("message");
+                    if (jsonPath != null)
+                        emessage = jsonPath.ToString();
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("***** Response contains no headers for symbol:{0} for request:{1}, Reason:{2}",
+                        symbol, request, emessage));
+                    return balanceSheets;
+                }
+                JObject headers = (JObject)jsonPath;
+                int nstatements = headers.Count - 1;
+                string fieldVal = headers["value1"].ToString();
+                if ((periodType.Equals(BalanceSheet.PeriodType.Annual) && !fieldVal.Equals("Period Ending:")) ||
+                    (periodType.Equals(BalanceSheet.PeriodType.Quarterly) && !fieldVal.Equals("Quarterly Ending:")))
+                {
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("***** Response contains unexpected header for symbol:{0} for request:{1}",
+                        symbol, request));
+                    return balanceSheets;
+                }
+                for (int i = 2; i < (nstatements + 2); i++)
+                {
+                    BalanceSheet bsheet = new BalanceSheet();
+                    jsonPath = financeObj.SelectToken("data.balanceSheetTable.headers.value" + i.ToString());
+                    if (jsonPath == null || string.IsNullOrEmpty(jsonPath.ToString()))
+                        continue;
+                    bsheet.AsOf = Utility.ParseDate(jsonPath.ToString());
+                    bsheet.Symbol = symbol.ToUpper();
+                    bsheet.Period = periodType;
+                    balanceSheets.Add(bsheet);
+                }
+                jsonPath = financeObj.SelectToken("data.balanceSheetTable.rows");
+                if (jsonPath == null)
+                {
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("***** Data comtains no rows symbol:{0} for request:{1}",
+                        symbol, request));
+                    return balanceSheets;
+                }
+                JArray rows = (JArray)jsonPath;
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    JObject row = (JObject)rows[i];
+                    string fieldname = row.SelectToken("value1").ToString();
+                    for (int j = 0; j < balanceSheets.Count; j++)
+                    {
+                        JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                        double value = Utility.ParseCurrency(jtoken.ToString()) * conversion;
+                        switch (fieldname)
+                        {
+                            case "Cash and Cash Equivalents": balanceSheets[j].CashAndCashEquivalents = value; break;
+                            case "Inventory": balanceSheets[j].Inventory = value; break;
+                            case "Total Current Assets": balanceSheets[j].TotalCurrentAssets = value; break;
+                            case "Fixed Assets": balanceSheets[j].PropertyPlantAndEquipment = value; break;
+                            case "Goodwill": balanceSheets[j].Goodwill = value; break;
+                            case "Intangible Assets": balanceSheets[j].IntangibleAssets = value; break;
+                            case "Total Assets": balanceSheets[j].TotalAssets = value; break;
+                            case "Total Current Liabilities": balanceSheets[j].TotalCurrentLiabilities = value; break;
+                            case "Long-Term Debt": balanceSheets[j].LongTermDebt = value; break;
+                            case "Other Liabilities": balanceSheets[j].OtherLiabilities = value; break;
+                            case "Deferred Liability Charges": balanceSheets[j].DeferredLongTermLiabilities = value; break;
+                            case "Minority Interest": balanceSheets[j].MinorityInterest = value; break;
+                            case "Total Liabilities": balanceSheets[j].TotalLiabilities = value; break;
+                            case "Total Equity": balanceSheets[j].TotalStockHolderEquity = value; break;
+                        }
+                    }
+                }
+                return balanceSheets;
+            }
+            catch (Exception exp)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, exp.ToString());
+                return null;
+            }
+            finally
+            {
+                if (resp != null)
+                    resp.Dispose();
+            }
+        }
+
         /// <summary>        
         /// Use NASDAQ preferentially followed by finviz;
         /// </summary>
@@ -625,6 +729,109 @@ namespace MarketData.Helper
                 // Exceptions return null, which GetBalanceSheet passes straight to its caller.
                 MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetBalanceSheetFinViz Symbol:{0} Exception:{1}", symbol, ex.ToString()));
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Get the rates of a currency against the others on a date from x-rates.com
+        /// </summary>
+        public static CurrencyConversionCollection GetCurrencyConversion(string sourceCurrency, DateTime asOf)
+        {
+            HttpNetResponse resp = null;
+            try
+            {
+                CurrencyConversionCollection entries = new CurrencyConversionCollection();
+                StringBuilder req = new StringBuilder();
+                req.Append("https://www.x-rates.com/historical/?from=").Append(sourceCurrency);
+                req.Append("&amount=1&date=").Append(Utility.DateTimeToStringYYYYHMMHDD(asOf));
+                string request = req.ToString();
+                MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetCurrencyConversion {0}", request));
+                resp = HttpNetRequest.GetRequest(request);
+                if (!resp.Success)
+                {
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetCurrencyConversion for {0} failed with {1}", request, resp.ErrorMessage));
+                    return null;
+                }
+                HtmlDocument htmlDocument = new HtmlDocument();
+                htmlDocument.LoadHtml(resp.ResponseString);
+                // Each row: currency name, units of it per source unit, source units per unit of it.
+                HtmlNodeCollection rows = htmlDocument.DocumentNode.SelectNodes("//table[contains(@class,'tablesorter')]//tr");
+                if (rows == null)
+                    return entries;
+                foreach (HtmlNode row in rows)
+                {
+                    HtmlNodeCollection cells = row.SelectNodes("td");
+                    if (cells == null || cells.Count < 3)
+                        continue;
+                    HtmlNode link = cells[1].SelectSingleNode(".//a");
+                    if (link == null)
+                        continue;
+                    string href = HtmlEntity.DeEntitize(link.GetAttributeValue("href", ""));
+                    int index = href.IndexOf("to=");
+                    if (index < 0)
+                        continue;
+                    CurrencyConversionElement element = new CurrencyConversionElement();
+                    element.AsOf = asOf.Date;
+                    element.SourceCurrency = sourceCurrency;
+                    element.DestinationCurrency = href.Substring(index + 3);
+                    element.DestinationCurrencyName = HtmlEntity.DeEntitize(cells[0].InnerText).Trim();
+                    element.UnitsPerSource = Utility.ParseCurrency(cells[1].InnerText.Trim());
+                    element.SourcePerUnit = Utility.ParseCurrency(cells[2].InnerText.Trim());
+                    entries.Add(element);
+                }
+                return entries;
+            }
+            catch (Exception ex)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetCurrencyConversion Currency:{0} Exception:{1}", sourceCurrency, ex.ToString()));
+                return null;
+            }
+            finally
+            {
+                if (resp != null)
+                    resp.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Get the latest price from NASDAQ WEBSITE
+        /// </summary>
+        public static Price GetLatestPrice(string symbol)
+        {
+            HttpNetResponse resp = null;
+            try
+            {
+                StringBuilder req = new StringBuilder();
+                req.Append("https://api.nasdaq.com/api/quote/").Append(symbol).Append("/info?assetclass=stocks");
+                string request = req.ToString();
+                resp = HttpNetRequest.GetRequestNoEncodingV4(request);
+                if (!resp.Success)
+                {
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetLatestPrice for {0} failed with {1}", request, resp.ErrorMessage));
+                    return null;
+                }
+                JObject quoteObj = JObject.Parse(resp.ResponseString);
+                JToken jsonPath = quoteObj.SelectToken("data.primaryData.lastSalePrice");
+                if (jsonPath == null || double.IsNaN(Utility.ParseCurrency(jsonPath.ToString())))
+                {
+                    MDTrace.WriteLine(LogLevel.DEBUG, string.Format("***** No last sale price for symbol:{0} for request:{1}", symbol, request));
+                    return null;
+                }
+                Price price = new Price();
+                price.Symbol = symbol.ToUpper();
+                price.Date = DateTime.Today;
+                price.Close = Utility.ParseCurrency(jsonPath.ToString());
+                return price;
+            }
+            catch (Exception ex)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, string.Format("GetLatestPrice Symbol:{0} Exception:{1}", symbol, ex.ToString()));
+                return null;
+            }
+            finally
+            {
+                if (resp != null)
+                    resp.Dispose();
             }
         }
     }

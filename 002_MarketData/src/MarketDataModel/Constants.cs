@@ -12,6 +12,8 @@ namespace MarketData.MarketDataModel
         public static readonly string CONST_QUESTION = "???";
         public static readonly string NA = "N.A.";
         public static readonly DateTime MIN_PRICING_DATE = DateTime.Parse("01-01-2009");
+        public const char CH_COMMA = ',';
+        public const char CH_DOUBLEQUOTE = '"';
 
     }
 }

@@ -142,4 +142,46 @@ namespace MarketData.MarketDataModel
             return v1.LatestROIC.CompareTo(v2.LatestROIC);
         }
     }
+
+    /// <summary>
+    /// Sorts NaN LatestROC values first, ascending after that.
+    /// </summary>
+    public class ValuationsByROC : IComparer<Valuation>
+    {
+        public int Compare(Valuation v1, Valuation v2)
+        {
+            if (double.IsNaN(v1.LatestROC) && double.IsNaN(v2.LatestROC)) return 0;
+            if (double.IsNaN(v1.LatestROC)) return -1;
+            if (double.IsNaN(v2.LatestROC)) return 1;
+            return v1.LatestROC.CompareTo(v2.LatestROC);
+        }
+    }
+
+    /// <summary>
+    /// Sorts NaN EarningsYield values first, ascending after that.
+    /// </summary>
+    public class ValuationsByEarningsYield : IComparer<Valuation>
+    {
+        public int Compare(Valuation v1, Valuation v2)
+        {
+            if (double.IsNaN(v1.EarningsYield) && double.IsNaN(v2.EarningsYield)) return 0;
+            if (double.IsNaN(v1.EarningsYield)) return -1;
+            if (double.IsNaN(v2.EarningsYield)) return 1;
+            return v1.EarningsYield.CompareTo(v2.EarningsYield);
+        }
+    }
+
+    /// <summary>
+    /// Sorts NaN AcquirersMultiple values first, ascending after that.
+    /// </summary>
+    public class ValuationsByAcquirersMultiple : IComparer<Valuation>
+    {
+        public int Compare(Valuation v1, Valuation v2)
+        {
+            if (double.IsNaN(v1.AcquirersMultiple) && double.IsNaN(v2.AcquirersMultiple)) return 0;
+            if (double.IsNaN(v1.AcquirersMultiple)) return -1;
+            if (double.IsNaN(v2.AcquirersMultiple)) return 1;
+            return v1.AcquirersMultiple.CompareTo(v2.AcquirersMultiple);
+        }
+    }
 }

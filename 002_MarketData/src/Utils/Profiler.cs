@@ -1,5 +1,3 @@
-using System.Runtime.InteropServices;
-
 namespace MarketData.Utils
 {
     /// <summary>
@@ -8,8 +6,8 @@ namespace MarketData.Utils
     /// </summary>
     public class Profiler
     {
-        [DllImport("kernel32.dll")]
-        private static extern uint GetTickCount();
+        // Environment.TickCount is the same millisecond count, and runs under Mono as well.
+        private static uint GetTickCount() { return (uint)System.Environment.TickCount; }
         
         private uint elapsedTime;
         private uint totalTime;

@@ -10,8 +10,6 @@ using MarketData.DataAccess;
 
 namespace MarketDataServer.Controllers
 {
-    namespace MarketDataServer.Controllers
-    {
         public class PortfolioController : ApiController
         {
             public IEnumerable<PositionWithDescription> GetOpenPositionsWithDescription(String token)
@@ -73,5 +71,4 @@ namespace MarketDataServer.Controllers
                 return portfolioTradesWithParityPrice;
             }
         }
-    }
 }

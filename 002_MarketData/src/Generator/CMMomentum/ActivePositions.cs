@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MarketData.Utils;
+using MarketData.Generator.Momentum;
 
 namespace MarketData.Generator.CMMomentum
 {

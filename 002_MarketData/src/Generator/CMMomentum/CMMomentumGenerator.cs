@@ -139,7 +139,7 @@ namespace MarketData.Generator.CMMomentum
                 return null ;
             }
 
-            List<string> candidates = cmParams.FallbackCandidateBestOf.ToList(',');
+            List<string> candidates = Utility.ToList(cmParams.FallbackCandidateBestOf, ',');
 
             if (symbolsHeld != null && symbolsHeld.Count > 0)
                 candidates = candidates.Except(symbolsHeld).ToList();
@@ -161,7 +161,7 @@ namespace MarketData.Generator.CMMomentum
             // element when no symbol has enough prices.
             if(cmCandidates == null || cmCandidates.Count == 0)
             {
-                CMCandidate retVal = CMCandidateGenerator.GetFallbackCandidateOfLastResort(cmParams.FallbackCandidateBestOf.ToList(','), tradeDate, analysisDate, cmParams);
+                CMCandidate retVal = CMCandidateGenerator.GetFallbackCandidateOfLastResort(Utility.ToList(cmParams.FallbackCandidateBestOf, ','), tradeDate, analysisDate, cmParams);
                 cmCandidates.Add(retVal);
             }
 

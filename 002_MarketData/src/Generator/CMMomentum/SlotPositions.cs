@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using MarketData.Utils;
 using MarketData.Generator;
 using MarketData.MarketDataModel;
+using Position = MarketData.Generator.Momentum.Position;
+using Positions = MarketData.Generator.Momentum.Positions;
 
 
 namespace MarketData.Generator.CMMomentum

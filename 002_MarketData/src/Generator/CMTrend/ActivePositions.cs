@@ -1,3 +1,5 @@
+using MarketData.Generator.Momentum;
+
 namespace MarketData.Generator.CMTrend
 {
      

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using MarketData.Utils;
 using MarketData.Generator.Model;
+using MarketData.Generator.Momentum;
 
 namespace MarketData.Generator.CMTrend
 {

@@ -9,6 +9,7 @@ using MarketData.Numerical;
 using MarketData.Generator.Indicators;
 using MarketData.Cache;
 using MarketData.DataAccess;
+using MarketData.Generator.MovingAverage;
 
 namespace MarketData.Generator.MMTrend
 {

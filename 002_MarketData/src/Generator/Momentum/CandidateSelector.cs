@@ -1,4 +1,5 @@
 using MarketData.DataAccess;
+using MarketData.Generator.PELVOROMomentum;
 using MarketData.MarketDataModel;
 using MarketData.Utils;
 using Newtonsoft.Json;

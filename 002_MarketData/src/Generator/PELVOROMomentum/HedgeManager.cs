@@ -7,6 +7,7 @@ using static MarketData.Utils.Utility;
 using MarketData.Utils;
 using MarketData.Numerical;
 using MarketData.Generator.Model;
+using StopLimit = MarketData.Generator.Model.StopLimit;
 
 namespace MarketData.Generator.PELVOROMomentum
 {

@@ -1,4 +1,5 @@
 using MarketData.DataAccess;
+using MarketData.Generator.Momentum;
 using MarketData.MarketDataModel;
 using MarketData.Numerical;
 using MarketData.Utils;
@@ -64,13 +65,13 @@ namespace MarketData.Generator.PELVOROMomentum
             {
                 // Score the configured fallback candidates and take the highest scoring one
 
-                QualityIndicatorCandidate candidate = null;
+                Momentum.QualityIndicatorCandidate candidate = null;
 
                 // A null or empty FallbackCandidateBestOf disables the fallback even when
                 // UseFallbackCandidate is true, and the empty result is returned.
                 if (config.FallbackCandidateBestOf != null && !config.FallbackCandidateBestOf.Equals(""))
                 {
-                    candidate = CandidateSelector.SelectBestCandidate(qualityIndicator, Utility.ToList(config.FallbackCandidateBestOf, ','), config.FallbackCandidate, tradeDate);
+                    candidate = CandidateSelector.SelectBestCandidate(new QualityIndicator(qualityIndicator.ToString()), Utility.ToList(config.FallbackCandidateBestOf, ','), config.FallbackCandidate, tradeDate);
                     // When no fallback candidate can be selected, the original empty or null
                     // result is returned unchanged.
                     if (candidate != null)

@@ -139,13 +139,13 @@ namespace MarketData.Generator.PELVOROMomentum
             // If any position has an epoch sell date or a NaN current price, the total is logged
             // as exposure at cost rather than as gain or loss, since those positions have no
             // usable price to gain or lose against.
-            if (this.Any(x => x.SellDate.IsEpoch() || Double.IsNaN(x.CurrentPrice)))
+            if (this.Any(x => Utility.IsEpoch(x.SellDate) || Double.IsNaN(x.CurrentPrice)))
             {
-                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("EXPOSURE:{0}", Exposure.FormatCurrency()));
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("EXPOSURE:{0}", Utility.FormatCurrency(Exposure)));
             } 
             else
             {
-                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("GAIN/LOSS {0}", this.Sum(x => x.GainLoss).FormatCurrency()));
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("GAIN/LOSS {0}", Utility.FormatCurrency(this.Sum(x => x.GainLoss))));
             }
             MDTrace.WriteLine(LogLevel.DEBUG, "****************************************************************************************************************************");
         }

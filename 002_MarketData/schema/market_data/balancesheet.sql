@@ -1,0 +1,23 @@
+CREATE TABLE IF NOT EXISTS balancesheet (
+  symbol VARCHAR(16) NOT NULL,
+  asof DATE NOT NULL,
+  long_term_debt DOUBLE NULL,
+  other_liabilities DOUBLE NULL,
+  deferred_long_term_liabilities DOUBLE NULL,
+  minority_interest DOUBLE NULL,
+  negative_goodwill DOUBLE NULL,
+  total_stockholder_equity DOUBLE NULL,
+  inventory DOUBLE NULL,
+  property_plant_and_equipment DOUBLE NULL,
+  intangible_assets DOUBLE NULL,
+  accumulated_amortization DOUBLE NULL,
+  goodwill DOUBLE NULL,
+  period INT NOT NULL,
+  total_assets DOUBLE NULL,
+  total_current_assets DOUBLE NULL,
+  total_liabilities DOUBLE NULL,
+  total_current_liabilities DOUBLE NULL,
+  cash_and_cash_equivalents DOUBLE NULL,
+  modified DATE NULL,
+  PRIMARY KEY (symbol, asof, period)
+);

@@ -1,0 +1,8 @@
+CREATE TABLE IF NOT EXISTS headlines (
+  symbol VARCHAR(16) NOT NULL,
+  asof DATE NOT NULL,
+  headline VARCHAR(1024) NOT NULL,
+  source VARCHAR(255) NULL,
+  modified DATETIME NULL,
+  KEY (asof)
+);

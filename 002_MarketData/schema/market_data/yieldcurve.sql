@@ -1,0 +1,15 @@
+CREATE TABLE IF NOT EXISTS yieldcurve (
+  date DATE NOT NULL PRIMARY KEY,
+  `1mo` DOUBLE NULL,
+  `3mo` DOUBLE NULL,
+  `6mo` DOUBLE NULL,
+  `1yr` DOUBLE NULL,
+  `2yr` DOUBLE NULL,
+  `3yr` DOUBLE NULL,
+  `5yr` DOUBLE NULL,
+  `7yr` DOUBLE NULL,
+  `10yr` DOUBLE NULL,
+  `20yr` DOUBLE NULL,
+  `30yr` DOUBLE NULL,
+  modified DATETIME NULL
+);

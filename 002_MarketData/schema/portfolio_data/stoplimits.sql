@@ -1,0 +1,7 @@
+CREATE TABLE IF NOT EXISTS stoplimits (
+  symbol VARCHAR(16) NOT NULL PRIMARY KEY,
+  stop_limit DOUBLE NOT NULL,
+  shares DOUBLE NOT NULL,
+  stop_type VARCHAR(32) NULL,
+  active INT NOT NULL DEFAULT 1
+);

@@ -1,0 +1,4 @@
+CREATE TABLE IF NOT EXISTS watchlists (
+  watch_list_id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  watch_list_name VARCHAR(64) NOT NULL
+);
