@@ -153,17 +153,18 @@ namespace MarketData.Tests
             Assert.True(double.IsNaN(collection[0].AcquirersMultiple));
         }
 
-        // DCF inputs in 1985: monthly closes where the symbol moves twice as much as SPY (beta 2), fundamentals with
-        // debt 400 and market cap 1600, interest expense 20 and a 25% tax rate, free cash flow growing 10% a year.
-        private static void StoreDcfCompany(string symbol)
+        // DCF inputs in the first half of a year: monthly closes where the symbol moves twice as much as SPY (beta 2),
+        // fundamentals with debt 400 and market cap 1600, interest expense 20 and a 25% tax rate, free cash flow growing
+        // 10% a year, 3-month yield 5%. Each test takes its own year: BetaGenerator re-dates the cached SPY prices it uses.
+        private static void StoreDcfCompany(string symbol, int year)
         {
             Clear(symbol);
-            TestDb.Market("delete from prices where symbol='SPY' and date between @p0 and @p1", new DateTime(1985, 1, 1), new DateTime(1985, 12, 31));
-            TestDb.Market("delete from yieldcurve where date in (@p0,@p1)", new DateTime(1985, 6, 28), new DateTime(2099, 12, 31));
+            TestDb.Market("delete from prices where symbol='SPY' and date between @p0 and @p1", new DateTime(year, 1, 1), new DateTime(year, 12, 31));
+            TestDb.Market("delete from yieldcurve where date in (@p0,@p1)", new DateTime(year, 6, 28), new DateTime(2099, 12, 31));
             double[] spy = { 100, 110, 99, 108.9, 119.79, 107.811 };
             double[] stock = { 50, 60, 48, 57.6, 69.12, 55.296 };
             List<KeyValuePair<DateTime, double>> spyCloses = new List<KeyValuePair<DateTime, double>>(), stockCloses = new List<KeyValuePair<DateTime, double>>();
-            for (DateTime date = new DateTime(1985, 1, 2); date <= new DateTime(1985, 6, 28); date = date.AddDays(1))
+            for (DateTime date = new DateTime(year, 1, 2); date <= new DateTime(year, 6, 28); date = date.AddDays(1))
             {
                 if (date.DayOfWeek == DayOfWeek.Saturday || date.DayOfWeek == DayOfWeek.Sunday) continue;
                 spyCloses.Add(new KeyValuePair<DateTime, double>(date, spy[date.Month - 1]));
@@ -171,12 +172,12 @@ namespace MarketData.Tests
             }
             StorePrices("SPY", spyCloses.ToArray());
             StorePrices(symbol, stockCloses.ToArray());
-            Assert.True(FundamentalDA.InsertFundamental(new Fundamental { Symbol = symbol, AsOf = new DateTime(1985, 6, 3), EPS = 2, BookValuePerShare = 10, SharesOutstanding = 100, TotalDebt = 400, MarketCap = 1600, Revenue = 1000 }));
-            Assert.True(IncomeStatementDA.InsertIncomeStatements(new List<IncomeStatement> { new IncomeStatement { Symbol = symbol, AsOf = new DateTime(1984, 12, 31), Period = IncomeStatement.PeriodType.Annual, InterestExpense = 20 } }));
+            Assert.True(FundamentalDA.InsertFundamental(new Fundamental { Symbol = symbol, AsOf = new DateTime(year, 6, 3), EPS = 2, BookValuePerShare = 10, SharesOutstanding = 100, TotalDebt = 400, MarketCap = 1600, Revenue = 1000 }));
+            Assert.True(IncomeStatementDA.InsertIncomeStatements(new List<IncomeStatement> { new IncomeStatement { Symbol = symbol, AsOf = new DateTime(year - 1, 12, 31), Period = IncomeStatement.PeriodType.Annual, InterestExpense = 20 } }));
             StoreHistory(symbol, TimeSeriesElement.ElementType.TaxRate, 25);
             StoreHistory(symbol, TimeSeriesElement.ElementType.FreeCashflow, 121, 110, 100);
             YieldCurve yieldCurve = new YieldCurve();
-            foreach (DateTime date in new[] { new DateTime(1985, 6, 28), new DateTime(2099, 12, 31) })
+            foreach (DateTime date in new[] { new DateTime(year, 6, 28), new DateTime(2099, 12, 31) })
                 yieldCurve.Add(new YieldCurveData { Date = date, Mo1 = 5, Mo3 = 5, Mo6 = 5, Yr1 = 5, Yr2 = 5, Yr3 = 5, Yr5 = 5, Yr7 = 5, Yr10 = 5, Yr20 = 5, Yr30 = 5 });
             Assert.True(YieldCurveDA.InsertOrUpdate(yieldCurve));
         }
@@ -187,7 +188,7 @@ namespace MarketData.Tests
         [Fact]
         public void CalculateWACCWeighsEquityAndDebtCosts()
         {
-            StoreDcfCompany("ZZVW");
+            StoreDcfCompany("ZZVW", 1985);
             try
             {
                 Near(ExpectedWacc, DCFGenerator.CalculateWACC("ZZVW", new DateTime(1985, 6, 28)));
@@ -199,7 +200,7 @@ namespace MarketData.Tests
         [Fact]
         public void GenerateDCFValuationDiscountsProjectedCashflowsAtWACC()
         {
-            StoreDcfCompany("ZZVD");
+            StoreDcfCompany("ZZVD", 1986);
             DCFValuation dcf;
             try { dcf = DCFGenerator.GenerateDCFValuation("ZZVD"); }
             finally { TestDb.Market("delete from yieldcurve where date=@p0", new DateTime(2099, 12, 31)); }
