@@ -33,12 +33,12 @@ namespace MarketData.Tests
             Assert.True(PricingDA.InsertPrices(prices));
         }
 
-        // Yearly values dated at the ends of 2023, 2022, ... (newest first).
-        private static void StoreHistory(string symbol, TimeSeriesElement.ElementType type, params double[] newestFirst)
+        // Yearly values dated at the ends of lastYear, lastYear - 1, ... (newest first).
+        private static void StoreHistory(string symbol, TimeSeriesElement.ElementType type, int lastYear, params double[] newestFirst)
         {
             TimeSeriesCollection series = new TimeSeriesCollection();
             for (int i = 0; i < newestFirst.Length; i++)
-                series.Add(new TimeSeriesElement { Symbol = symbol, AsOf = new DateTime(2023 - i, 12, 31), Type = type, Value = newestFirst[i] });
+                series.Add(new TimeSeriesElement { Symbol = symbol, AsOf = new DateTime(lastYear - i, 12, 31), Type = type, Value = newestFirst[i] });
             Assert.True(HistoricalDA.InsertTimeSeries(series));
         }
 
@@ -55,13 +55,13 @@ namespace MarketData.Tests
             Assert.True(IncomeStatementDA.InsertIncomeStatements(new List<IncomeStatement> { new IncomeStatement { Symbol = symbol, AsOf = yearEnd, Period = IncomeStatement.PeriodType.Annual, TotalRevenue = 1000, CostOfRevenue = 600, SGA = 200, InterestExpense = 20 } }));
             Assert.True(CashflowStatementDA.InsertCashflowStatement(new List<CashflowStatement> { new CashflowStatement { Symbol = symbol, AsOf = yearEnd, Period = CashflowStatement.PeriodType.Annual, DepreciationAndAmortization = 50 } }));
             Assert.True(BalanceSheetDA.InsertBalanceSheets(new List<BalanceSheet> { new BalanceSheet { Symbol = symbol, AsOf = yearEnd, Period = BalanceSheet.PeriodType.Annual, TotalCurrentAssets = 800, TotalLiabilities = 300, PropertyPlantAndEquipment = 400, LongTermDebt = 250 } }));
-            StoreHistory(symbol, TimeSeriesElement.ElementType.BVPS, 10, 5, 2.5);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.EPS, 2, 1, 0.5);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.ROIC, latestRoic, 12, 10);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.Revenue, 1000, 800);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.FreeCashflow, 110, 100);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.OperatingCashflow, 200, 100);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.WorkingCapital, 500, 300);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.BVPS, 2023, 10, 5, 2.5);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.EPS, 2023, 2, 1, 0.5);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.ROIC, 2023, latestRoic, 12, 10);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.Revenue, 2023, 1000, 800);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.FreeCashflow, 2023, 110, 100);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.OperatingCashflow, 2023, 200, 100);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.WorkingCapital, 2023, 500, 300);
             Assert.True(AnalystPriceTargetDA.InsertAnalystPriceTarget(new AnalystPriceTarget { Symbol = symbol, Date = PriceDate, MeanTargetPrice = 45, MedianTargetPrice = 44, HighTargetPrice = 60, LowTargetPrice = 30 }));
         }
 
@@ -174,8 +174,8 @@ namespace MarketData.Tests
             StorePrices(symbol, stockCloses.ToArray());
             Assert.True(FundamentalDA.InsertFundamental(new Fundamental { Symbol = symbol, AsOf = new DateTime(year, 6, 3), EPS = 2, BookValuePerShare = 10, SharesOutstanding = 100, TotalDebt = 400, MarketCap = 1600, Revenue = 1000 }));
             Assert.True(IncomeStatementDA.InsertIncomeStatements(new List<IncomeStatement> { new IncomeStatement { Symbol = symbol, AsOf = new DateTime(year - 1, 12, 31), Period = IncomeStatement.PeriodType.Annual, InterestExpense = 20 } }));
-            StoreHistory(symbol, TimeSeriesElement.ElementType.TaxRate, 25);
-            StoreHistory(symbol, TimeSeriesElement.ElementType.FreeCashflow, 121, 110, 100);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.TaxRate, year - 1, 25);
+            StoreHistory(symbol, TimeSeriesElement.ElementType.FreeCashflow, year - 1, 121, 110, 100);
             YieldCurve yieldCurve = new YieldCurve();
             foreach (DateTime date in new[] { new DateTime(year, 6, 28), new DateTime(2099, 12, 31) })
                 yieldCurve.Add(new YieldCurveData { Date = date, Mo1 = 5, Mo3 = 5, Mo6 = 5, Yr1 = 5, Yr2 = 5, Yr3 = 5, Yr5 = 5, Yr7 = 5, Yr10 = 5, Yr20 = 5, Yr30 = 5 });
@@ -200,7 +200,7 @@ namespace MarketData.Tests
         [Fact]
         public void GenerateDCFValuationDiscountsProjectedCashflowsAtWACC()
         {
-            StoreDcfCompany("ZZVD", 1986);
+            StoreDcfCompany("ZZVD", 1985);
             DCFValuation dcf;
             try { dcf = DCFGenerator.GenerateDCFValuation("ZZVD"); }
             finally { TestDb.Market("delete from yieldcurve where date=@p0", new DateTime(2099, 12, 31)); }
@@ -234,7 +234,7 @@ namespace MarketData.Tests
         {
             StoreCompany("ZZVS", 100, 1000, 1e9, 15);
             TestDb.Market("delete from historical where symbol=@p0 and type='bvps'", "ZZVS");
-            StoreHistory("ZZVS", TimeSeriesElement.ElementType.BVPS, 12.1, 11, 10);
+            StoreHistory("ZZVS", TimeSeriesElement.ElementType.BVPS, 2023, 12.1, 11, 10);
 
             StickerPrice stickerPrice = new StickerPrice("ZZVS");
 

@@ -15,7 +15,7 @@ namespace MarketData.Generator.CMTrend
             MarketCapLowerLimit = 1000000000;
             NoTradeSymbols = "GBTC,YOKU,PNY,RFMD,ASAZY,USMO,VNR,STB,XIV,SYNT,DFP";
             UseTradeOnlySectors = false;
-            UseTradeOnlySectorsSectors = "Technology,Healthcare";
+            UseTradeOnlySectorsSectors = "";
 
             LiquidityCheck = true;
             MinVolume = 1000;
