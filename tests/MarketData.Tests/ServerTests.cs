@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Web.Http;
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
+using MarketData.MarketDataModel.GainLoss;
 using MarketDataServer.Authorization;
 using MarketDataServer.Handlers;
 using Newtonsoft.Json;
@@ -15,7 +16,7 @@ namespace MarketData.Tests
     public class ServerTests
     {
         // GET through Web API as Program sets it up (route, CORS handler, authorization on), in process.
-        private static T Get<T>(string pathAndQuery)
+        internal static T Get<T>(string pathAndQuery)
         {
             Authorizations.GetInstance().IsEnabled = true;
             HttpConfiguration config = new HttpConfiguration();
@@ -31,7 +32,7 @@ namespace MarketData.Tests
         }
 
         // "oaj`" is the user jdoe XOR-ed with 5, as AuthorizationController expects it.
-        private static string Token()
+        internal static string Token()
         {
             return Get<string>("authorization/gettoken?user=oaj%60");
         }
@@ -211,6 +212,133 @@ namespace MarketData.Tests
             {
                 TestDb.Market("delete from prices where symbol='ZZSVP'");
             }
+        }
+    }
+
+    // The portfolio and gain/loss controllers read the whole trades table: they share the collection of the other tests that store trades.
+    [Collection("portfolio_data")]
+    public class ServerPortfolioTests : IDisposable
+    {
+        private static readonly DateTime Mon = new DateTime(2019, 6, 3);
+
+        // ZZSVG closes Mon-Thu 11, 12, 13, 14. Account ZZSV Acct holds 10 at 10 and 30 at 14 bought Mon; ZZSV Closed bought 10 at 20 Tue, sold Wed at 25.
+        public ServerPortfolioTests()
+        {
+            Dispose();
+            for (int day = 0; day < 4; day++)
+                TestDb.Market("insert into prices (date,symbol,open,high,low,close,volume,adjclose) values (@p0,'ZZSVG',@p1,@p1,@p1,@p1,100,@p1)", Mon.AddDays(day), 11 + day);
+            TestDb.Market("delete from securitymaster where symbol='ZZSVG'");
+            TestDb.Market("insert into securitymaster (symbol,company) values ('ZZSVG','Zz Server Gains')");
+            TestDb.Market("delete from companyprofile where symbol='ZZSVG'");
+            TestDb.Market("insert into companyprofile (symbol,description) values ('ZZSVG','Test rows')");
+            string trade = "insert into trades (symbol,trade_date,shares,price,buysell,account,status,commission,date_sold,sell_price) values ('ZZSVG',@p0,@p1,@p2,'B',@p3,@p4,0,@p5,@p6)";
+            TestDb.Portfolio(trade, Mon, 10, 10, "ZZSV Acct", "OPEN", DBNull.Value, DBNull.Value);
+            TestDb.Portfolio(trade, Mon, 30, 14, "ZZSV Acct", "OPEN", DBNull.Value, DBNull.Value);
+            TestDb.Portfolio(trade, Mon.AddDays(1), 10, 20, "ZZSV Closed", "CLOSED", Mon.AddDays(2), 25);
+            TestDb.Portfolio("insert into accounts (account) values ('ZZSV Acct'),('ZZSV Closed')");
+            TestDb.Portfolio("insert into stoplimits (symbol,stop_limit,shares,stop_type,active) values ('ZZSVG',9,40,'STOP',1)");
+            TestDb.Portfolio("insert into dividends (symbol,payment_date,account,amount) values ('ZZSVG',@p0,'ZZSV Acct',5)", Mon.AddDays(2));
+        }
+
+        public void Dispose()
+        {
+            foreach (string table in new[] { "trades", "stoplimits", "dividends" })
+                TestDb.Portfolio("delete from " + table + " where symbol like 'ZZSV%'");
+            TestDb.Portfolio("delete from accounts where account like 'ZZSV%'");
+            TestDb.Market("delete from prices where symbol='ZZSVG'");
+        }
+
+        private static T Get<T>(string pathAndQuery)
+        {
+            return ServerTests.Get<T>(pathAndQuery + "&token=" + ServerTests.Token());
+        }
+
+        [Fact]
+        public void OpenPositionsWithDescription()
+        {
+            PositionWithDescription position = Get<List<PositionWithDescription>>("portfolio/getopenpositionswithdescription?").Single(x => x.Symbol == "ZZSVG");
+            Assert.Equal(40, position.Shares);
+            Assert.Equal(520, position.Exposure);
+            Assert.Equal("Zz Server Gains", position.CompanyName);
+            Assert.Equal("Test rows", position.Description);
+        }
+
+        [Fact]
+        public void AccountsAndAccountsWithOpenTrades()
+        {
+            Assert.Equal(new[] { "ZZSV Closed", "ZZSV Acct" }, Get<List<string>>("portfolio/getaccounts?").Where(x => x.StartsWith("ZZSV")));
+            Assert.Equal(new[] { "ZZSV Acct" }, Get<List<string>>("portfolio/getaccountswithopentrades?").Where(x => x.StartsWith("ZZSV")));
+        }
+
+        [Fact]
+        public void StopLimitOfASymbol()
+        {
+            StopLimit stopLimit = Get<StopLimit>("portfolio/getstoplimit?symbol=ZZSVG");
+            Assert.Equal(9, stopLimit.StopPrice);
+            Assert.Equal(40, stopLimit.Shares);
+            Assert.Equal("STOP", stopLimit.StopType);
+        }
+
+        [Fact]
+        public void OpenLotsCombinedWithTheirParityPrice()
+        {
+            PortfolioTradesWithParityPrice result = Get<PortfolioTradesWithParityPrice>("portfolio/getportfoliotradeswithparityprice?symbol=ZZSVG");
+            // The sold lot drops out; the two Monday lots of one account become 40 at 13, which the close of 14 turns into a gain of 40.
+            PortfolioTrade lot = result.Trades.Single();
+            Assert.Equal(40, lot.Shares);
+            Assert.Equal(13, lot.Price, 6);
+            Assert.Equal(13, result.ParityPrice.Close, 6);
+            Assert.Equal(Mon.AddDays(3), result.ParityPrice.Date);
+        }
+
+        [Fact]
+        public void GainLossOfTheDayAgainstThePreviousWithSummaryFirst()
+        {
+            List<GainLossSummaryItem> items = Get<List<GainLossSummaryItem>>("gainloss/getgainloss?selectedDate=2019-06-05");
+            Assert.Equal("Account Summary", items[0].CompanyName);
+            Assert.Equal(items.Skip(1).Sum(x => x.CurrentGainLoss), items[0].CurrentGainLoss, 6);
+            // Wednesday: 30 - 30 on the open lots plus the 50 realized, against 20 - 60 - 80 on Tuesday.
+            GainLossSummaryItem item = items.Single(x => x.Symbol == "ZZSVG");
+            Assert.Equal(50, item.CurrentGainLoss, 6);
+            Assert.Equal(-120, item.PreviousGainLoss, 6);
+            Assert.Equal(170 / 120.0 * 100, item.ChangePercent, 6);
+            Assert.Equal("ZZ SERVER GAINS", item.CompanyName);
+            Assert.True(item.HasStopLimit);
+
+            GainLossSummaryItem closed = Get<List<GainLossSummaryItem>>("gainloss/getgainloss?selectedDate=2019-06-05&account=ZZSV%20Closed").Single(x => x.Symbol == "ZZSVG");
+            Assert.Equal(50, closed.CurrentGainLoss, 6);
+            Assert.Equal(-80, closed.PreviousGainLoss, 6);
+        }
+
+        [Fact]
+        public void GainLossWithDetailOfTheOpenLots()
+        {
+            List<GainLossSummaryItemDetail> details = Get<List<GainLossSummaryItemDetail>>("gainloss/getgainlosswithdetail?selectedDate=2019-06-05");
+            GainLossSummaryItemDetail detail = details.Single(x => x.Symbol == "ZZSVG");
+            Assert.Equal(2, detail.Lots);
+            Assert.Equal(40, detail.Shares);
+            Assert.Equal(520, detail.Exposure);
+            Assert.Equal(13, detail.ParityElement.ParityOffsetPrice, 6);
+            // The best day of the open lots is Thursday: 560 against 520.
+            Assert.Equal(40 / 520.0 * 100, detail.AllTimeGainLossPercent, 6);
+            Assert.Equal(14, detail.LatestPrice.Close);
+            Assert.Equal(1 / 13.0, detail.PriceChange, 6);
+            Assert.Equal(details.Skip(1).Sum(x => x.Exposure), details[0].Exposure, 6);
+
+            GainLossSummaryItemDetail account = Get<List<GainLossSummaryItemDetail>>("gainloss/getgainlosswithdetail?selectedDate=2019-06-05&account=ZZSV%20Acct").Single(x => x.Symbol == "ZZSVG");
+            Assert.Equal(0, account.CurrentGainLoss, 6);
+        }
+
+        [Fact]
+        public void CompoundGainLossOfTheLastDaysWithDividends()
+        {
+            List<GainLossCompoundModel> days = Get<List<GainLossCompoundModel>>("gainloss/getcompoundgainloss?selectedDays=2&includeDividends=true");
+            Assert.Equal(new[] { Mon.AddDays(2), Mon.AddDays(3) }, days.Select(x => x.Date));
+            // Active: the open lots only. Total: the 50 realized and the dividend of 5 stay in.
+            Assert.Equal(new double[] { 0, 40 }, days.Select(x => x.ActiveGainLoss));
+            Assert.Equal(new double[] { 55, 95 }, days.Select(x => x.TotalGainLoss));
+            Assert.Equal(new double[] { 5, 5 }, days.Select(x => x.TotalDividends));
+            Assert.Equal(new double[] { 50, 90 }, Get<List<GainLossCompoundModel>>("gainloss/getcompoundgainloss?selectedDays=2&includeDividends=false").Select(x => x.TotalGainLoss));
         }
     }
 }

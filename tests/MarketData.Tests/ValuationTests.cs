@@ -153,11 +153,12 @@ namespace MarketData.Tests
             Assert.True(double.IsNaN(collection[0].AcquirersMultiple));
         }
 
-        // DCF inputs in the first half of a year: monthly closes where the symbol moves twice as much as SPY (beta 2),
-        // fundamentals with debt 400 and market cap 1600, interest expense 20 and a 25% tax rate, free cash flow growing
-        // 10% a year, 3-month yield 5%. Each test takes its own year: BetaGenerator re-dates the cached SPY prices it uses.
-        private static void StoreDcfCompany(string symbol, int year)
+        // DCF inputs in the first half of 1985: monthly closes where the symbol moves twice as much as SPY (beta 2),
+        // fundamentals with debt 400 and market cap 1600, interest expense 20 and a 25% tax rate for 1984, free cash flow
+        // growing 10% a year, 3-month yield 5%.
+        private static void StoreDcfCompany(string symbol)
         {
+            int year = 1985;
             Clear(symbol);
             TestDb.Market("delete from prices where symbol='SPY' and date between @p0 and @p1", new DateTime(year, 1, 1), new DateTime(year, 12, 31));
             TestDb.Market("delete from yieldcurve where date in (@p0,@p1)", new DateTime(year, 6, 28), new DateTime(2099, 12, 31));
@@ -188,7 +189,7 @@ namespace MarketData.Tests
         [Fact]
         public void CalculateWACCWeighsEquityAndDebtCosts()
         {
-            StoreDcfCompany("ZZVW", 1985);
+            StoreDcfCompany("ZZVW");
             try
             {
                 Near(ExpectedWacc, DCFGenerator.CalculateWACC("ZZVW", new DateTime(1985, 6, 28)));
@@ -200,7 +201,7 @@ namespace MarketData.Tests
         [Fact]
         public void GenerateDCFValuationDiscountsProjectedCashflowsAtWACC()
         {
-            StoreDcfCompany("ZZVD", 1985);
+            StoreDcfCompany("ZZVD");
             DCFValuation dcf;
             try { dcf = DCFGenerator.GenerateDCFValuation("ZZVD"); }
             finally { TestDb.Market("delete from yieldcurve where date=@p0", new DateTime(2099, 12, 31)); }
