@@ -183,8 +183,8 @@ namespace MarketData.Tests
             Assert.True(YieldCurveDA.InsertOrUpdate(yieldCurve));
         }
 
-        // Cost of equity 0.05 + 2 x (0.11 - 0.05) = 0.17; after-tax cost of debt 20 / 400 x 0.75; the debt weight takes (1 - t) again.
-        private const double ExpectedWacc = 1600 / 2000.0 * 0.17 + 400 / 2000.0 * (20 / 400.0 * 0.75) * 0.75;
+        // Cost of equity 0.05 + 2 x (0.11 - 0.05) = 0.17; after-tax cost of debt 20 / 400 x 0.75.
+        private const double ExpectedWacc = 1600 / 2000.0 * 0.17 + 400 / 2000.0 * (20 / 400.0 * 0.75);
 
         [Fact]
         public void CalculateWACCWeighsEquityAndDebtCosts()

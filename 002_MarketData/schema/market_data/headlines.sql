@@ -6,3 +6,5 @@ CREATE TABLE IF NOT EXISTS headlines (
   modified DATETIME NULL,
   KEY (asof)
 );
+-- The DA classes also name this table Headlines (MariaDB on Linux is case-sensitive).
+CREATE OR REPLACE VIEW Headlines AS SELECT * FROM headlines;

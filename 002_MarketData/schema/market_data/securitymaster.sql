@@ -7,3 +7,5 @@ CREATE TABLE IF NOT EXISTS securitymaster (
   cik VARCHAR(16) NULL,
   create_date DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
+-- The DA classes also name this table SecurityMaster (MariaDB on Linux is case-sensitive).
+CREATE OR REPLACE VIEW SecurityMaster AS SELECT * FROM securitymaster;

@@ -225,15 +225,14 @@ namespace MarketData.Generator
         }
 
         /// <summary>
-        /// WACC is E/V*Re + D/V*Rd*(1-t). CostOfDebt already includes (1-t), so the tax shield is
-        /// applied twice here. The method always returns true.
+        /// WACC is E/V*Re + D/V*Rd*(1-t); CostOfDebt already includes (1-t). The method always
+        /// returns true.
         /// </summary>
         private static bool CalculateWACC(DCFValuation dcfValuation)
         {
             dcfValuation.WACC =
                 dcfValuation.MarketValueOfEquity / dcfValuation.TotalCapitalInvested * dcfValuation.CostOfEquity +
-                dcfValuation.MarketValueOfDebt / dcfValuation.TotalCapitalInvested * dcfValuation.CostOfDebt *
-                (1 - dcfValuation.CorporateTaxRate);
+                dcfValuation.MarketValueOfDebt / dcfValuation.TotalCapitalInvested * dcfValuation.CostOfDebt;
 
             return true;
         }
