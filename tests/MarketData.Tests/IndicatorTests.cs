@@ -367,5 +367,23 @@ namespace MarketData.Tests
             Assert.Equal(12, GBPriceCache.GetInstance().GetPrice("ZZIGBC", stored[2].Date).Close);
             Assert.Null(GBPriceCache.GetInstance().GetPrice("ZZIGBC", new DateTime(2023, 7, 3)));
         }
+
+        [Fact]
+        public void TermStructureCurveOfAStoredYieldCurveAndRatesBetweenTenors()
+        {
+            DateTime date = new DateTime(1992, 3, 31);
+            TestDb.Market("delete from yieldcurve where date=@p0", date);
+            TestDb.Market("insert into yieldcurve (date,1mo,3mo,6mo,1yr,2yr,3yr,5yr,7yr,10yr,20yr,30yr) values (@p0,1,1.5,2,2.5,3,3.25,3.5,3.75,4,4.5,5)", date);
+
+            Generator.TermStructure.TermStructureRatesGenerator generator = new Generator.TermStructure.TermStructureRatesGenerator();
+            Assert.Null(generator.GetTermStructureCurve(date));
+            generator.Add(date);
+
+            Assert.Equal("2.50", generator.GetTermStructureCurve(date).GetTenorValue("1Y"));
+            Assert.Equal(2.5, generator.GetRate(date, 360), 6);
+            Assert.Equal(2.75, generator.GetRate(date, 540), 6);
+            Assert.Equal(5.5, generator.GetRate(date, 14400), 6);
+            Assert.True(double.IsNaN(generator.GetRate(date.AddDays(1), 360)));
+        }
     }
 }
