@@ -25,8 +25,7 @@ namespace CNNImageProcessor
         {
             // One helper is reused for every file, and LoadImage replaces its image on each pass.
             ImageHelper helper = new ImageHelper();
-            // Directory.GetFiles does not map backslashes under MONO_IOMAP, so the separators are made native.
-            string[] files = Directory.GetFiles(inputFolder.Replace('\\', Path.DirectorySeparatorChar), "*.jpg");
+            string[] files = Directory.GetFiles(ImageHelper.NativePath(inputFolder), "*.jpg");
 
             foreach (string file in files)
             {
@@ -100,8 +99,7 @@ namespace CNNImageProcessor
             Stream stream = null;
 
             string path = "C:\\DeepLearningImageTests\\DeepLearningImageData\\Validation";
-            // Directory.GetFiles does not map backslashes under MONO_IOMAP, so the separators are made native.
-            string[] files = Directory.GetFiles(path.Replace('\\', Path.DirectorySeparatorChar), "*.jpg");
+            string[] files = Directory.GetFiles(ImageHelper.NativePath(path), "*.jpg");
             foreach(var file in files)
             {
                 //Load file

@@ -38,8 +38,7 @@ namespace MarketData.CNNProcessing
 
         public void SetOutputFolderPath(string outputFolderPath)
         {
-            // Windows folder paths (C:\X\Y) become C:/X/Y below the working folder under Mono.
-            this.outputFolderPath = outputFolderPath.Replace('\\', Path.DirectorySeparatorChar);
+            this.outputFolderPath = ImageHelper.NativePath(outputFolderPath);
         }
 
         public void ProcessData(TestCases testCases)

@@ -108,9 +108,10 @@ namespace MarketData.CNNProcessing
         }
 
         /// <summary>
-        /// Windows folder paths (C:\X\Y) become C:/X/Y below the working folder under Mono.
+        /// Windows folder paths (C:\X\Y) become C:/X/Y below the working folder under Mono, where
+        /// MONO_IOMAP does not map backslashes for every file call.
         /// </summary>
-        private static string NativePath(string pathFileName)
+        public static string NativePath(string pathFileName)
         {
             return pathFileName.Replace('\\', Path.DirectorySeparatorChar);
         }
