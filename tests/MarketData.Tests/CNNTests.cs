@@ -103,11 +103,15 @@ namespace MarketData.Tests
             using (Bitmap white = new Bitmap(64, 64)) { using (Graphics g = Graphics.FromImage(white)) g.Clear(Color.White); using (Stream s = File.Create(Path.Combine(folder, "white.jpg"))) white.SaveJPG100(s); }
             using (Bitmap black = Draw(64, 64, Color.Black)) using (Stream s = File.Create(Path.Combine(folder, "black.jpg"))) black.SaveJPG100(s);
             TextWriter console = Console.Out;
+            // Other threads (the stand-in, the caches' trace) write to the console meanwhile: the capture is synchronized.
             StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
+            TextWriter synchronizedWriter = TextWriter.Synchronized(writer);
+            Console.SetOut(synchronizedWriter);
             try { Program.TestCNN(); } finally { Console.SetOut(console); }
 
-            string[] results = writer.ToString().Split('\n').Where(x => x.StartsWith("Result:")).ToArray();
+            string output;
+            lock (synchronizedWriter) output = writer.ToString();
+            string[] results = output.Split('\n').Where(x => x.StartsWith("Result:")).ToArray();
             Assert.Equal(2, results.Length);
             Assert.Contains("--> [[1]]", results.Single(x => x.Contains("white.jpg")));
             Assert.Contains("--> [[0]]", results.Single(x => x.Contains("black.jpg")));

@@ -1,6 +1,10 @@
 using MarketData.DataAccess;
 using MarketData.Utils;
 using MySql.Data.MySqlClient;
+using Xunit;
+
+// The test classes share the databases' tables, and libgdiplus crashes when drawn on from several threads at once: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace MarketData.Tests
 {
