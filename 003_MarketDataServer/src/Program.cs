@@ -1,6 +1,7 @@
 using System;
 using System.Web.Http;
 using System.Web.Http.SelfHost;
+using MarketData.Cache;
 using MarketDataServer.Handlers;
 
 namespace MarketDataServer
@@ -26,6 +27,7 @@ namespace MarketDataServer
             Console.WriteLine("Web API Self hosted on " + _baseAddress + " Hit ENTER to exit...");
             Console.ReadLine();
             server.CloseAsync().Wait();
+            LocalPriceCache.GetInstance().Dispose();
         }
     }
 }

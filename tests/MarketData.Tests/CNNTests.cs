@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Drawing;
 using System.IO;
@@ -251,6 +252,43 @@ namespace MarketData.Tests
             double ratio = double.Parse(Utility.BetweenString(response.Substring(0, response.IndexOf("-->")), "[[", "]"));
             Assert.InRange(ratio, 0.5, 1.0);
             Assert.Equal("1", Utility.BetweenString(response.Substring(response.IndexOf("-->") + 3), "[[", "]"));
+        }
+
+        // The cases TestPredictAPI charts: symbol and purchase date.
+        private static readonly string[] PredictCases = { "CRTX 07/30/2021", "SBSW 12/31/2019", "CWH 01/31/2020", "DISCA 02/26/2021", "DNLI 12/31/2020",
+            "SNAP 12/29/2023", "FSM 05/31/2024", "TSLA 11/30/2021", "SWAV 05/31/2023", "PCTY 09/30/2021", "DCBO 08/31/2021", "LPG 11/30/2023", "KOD 11/30/2020",
+            "NUE 05/28/2021", "XPO 08/31/2023", "EDU 11/30/2023", "BAK 04/30/2021", "INSW 11/30/2022", "ACLS 02/28/2023", "VST 03/28/2024", "TRMD 11/30/2022",
+            "APGE 02/29/2024", "ANF 02/29/2024", "BAND 06/30/2020", "COIN 12/29/2023", "MTDR 03/31/2021" };
+
+        [Fact]
+        public void TestPredictAPIWritesItsCsvOnEveryRun()
+        {
+            string folder = NewFolder("C:\\boneyard\\DeepLearning\\TestPredictAPIOutput");
+            // 25 business days of rising closes up to each case's date: a few Bollinger bands to chart.
+            foreach (string[] item in PredictCases.Select(x => x.Split(' ')))
+            {
+                TestDb.Market("delete from prices where symbol=@p0", item[0]);
+                Prices prices = new Prices();
+                List<DateTime> dates = new DateGenerator().GenerateHistoricalDates(DateTime.Parse(item[1]), 25);
+                for (int i = 0; i < dates.Count; i++)
+                    prices.Add(new Price { Symbol = item[0], Date = dates[i], Open = 100 - i, High = 100 - i, Low = 100 - i, Close = 100 - i, AdjClose = 100 - i, Volume = 1000 });
+                Assert.True(PricingDA.InsertPrices(prices));
+            }
+            try
+            {
+                // The second run replaces the first run's file.
+                for (int run = 0; run < 2; run++)
+                {
+                    CNNProcessor.TestPredictAPI();
+                    string[] lines = File.ReadAllLines(Path.Combine(folder, "outputcases_europa.csv"));
+                    Assert.Equal(27, lines.Length);
+                    Assert.StartsWith("CRTX,", lines[1]);
+                }
+            }
+            finally
+            {
+                foreach (string item in PredictCases) TestDb.Market("delete from prices where symbol=@p0", item.Split(' ')[0]);
+            }
         }
 
         [Fact]

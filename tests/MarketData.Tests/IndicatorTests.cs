@@ -114,10 +114,27 @@ namespace MarketData.Tests
 
             MovingAverageCrossovers crossovers = ExponentialMovingAverageCrossover.GetMovingAverageCrossovers("ZZIEMA", last, 0.05, 3, 6);
 
-            Assert.Single(crossovers);
-            Assert.Equal(prices[9].Date, crossovers[0].EventDate);
-            Assert.Equal(MovingAverageCrossover.CrossoverDirectionEnum.UpCross, crossovers[0].CrossOverDirection);
-            Assert.True(crossovers[0].ChangePercent > 5);
+            // Newest first: the fast average falls more than 5% twice after it drops below the slow one, which it crossed up on the spike.
+            Assert.Equal(new[] { prices[3].Date, prices[6].Date, prices[9].Date }, crossovers.Select(x => x.EventDate));
+            Assert.Equal(new[] { "DownCross", "DownCross", "UpCross" }, crossovers.Select(x => x.CrossOverDirection.ToString()));
+            Assert.True(crossovers[2].ChangePercent > 5);
+        }
+
+        [Fact]
+        public void ExponentialMovingAverageStartsAtTheOldestSimpleAverage()
+        {
+            double[] closes = { 100, 104, 101, 107, 105, 112, 110, 115 };
+            Prices prices = Series("ZZIEMA", new DateTime(2023, 3, 31), closes);
+
+            DMAPrices ema = MovingAverageGenerator.GenerateExponentialMovingAverage(prices, 3);
+
+            // Seeded with the 3-day average of the oldest closes, then EMA = prev + k*(close - prev) toward the newest, k = 2/(3+1).
+            double expected = closes.Take(3).Average();
+            for (int i = 3; i < closes.Length; i++) expected += 0.5 * (closes[i] - expected);
+            Assert.Equal(6, ema.Count);
+            Assert.Equal(prices[0].Date, ema[0].Date);
+            Near(expected, ema[0].AVGPrice);
+            Assert.NotEqual(Mean(closes, 3), ema[0].AVGPrice, 6);
         }
 
         [Fact]
@@ -233,28 +250,30 @@ namespace MarketData.Tests
         [Fact]
         public void SwingTradeBelowTheAverageAndBelowTheLowerBand()
         {
-            // Newest first: p1, candle, bottom, p4, then an older close above the candle high.
-            double[] lows = { 96, 95, 94, 96, 97, 97 };
-            double[] closes = { 96.5, 95.5, 94.5, 96.5, 98, 97.5 };
+            // Newest first: a close above the candle high, p1, candle, bottom, p4, and an older close above the candle high.
+            double[] lows = { 97, 96, 95, 94, 96, 97 };
+            double[] closes = { 98, 96.5, 95.5, 94.5, 96.5, 97.5 };
             List<DateTime> dates = new DateGenerator().GenerateHistoricalDates(new DateTime(2023, 6, 30), lows.Length);
             Prices prices = new Prices();
             for (int i = lows.Length - 1; i >= 0; i--)
                 prices.Add(new Price { Symbol = "ZZISW", Date = dates[i], Low = lows[i], High = lows[i] + 2, Close = closes[i] });
             DMAPricesByDate ma21 = new DMAPricesByDate();
-            ma21.Add(dates[0], new DMAPrice { Date = dates[0], AVGPrice = 100 });
+            ma21.Add(dates[1], new DMAPrice { Date = dates[1], AVGPrice = 100 });
 
             SwingTrades swings = SwingTradeHelper.FindSwingTrades(prices, ma21);
             Assert.Single(swings);
             Assert.Equal(SwingTrade.TypeOfSwing.Long, swings[0].SwingType);
-            Assert.Equal(dates[1], swings[0].CandleDate);
+            Assert.Equal(dates[2], swings[0].CandleDate);
             Assert.Equal(95, swings[0].StopPrice);
-            Assert.Equal(dates[4], swings[0].CloseDate);
+            // The close after the candle, not the older one; the entry is the next business day.
+            Assert.Equal(dates[0], swings[0].CloseDate);
+            Assert.Equal(new DateGenerator().FindNextBusinessDay(dates[0]), swings[0].EntryDate);
 
             BollingerBandElementsByDate bands = new BollingerBandElementsByDate();
-            foreach (int i in new[] { 1, 2, 3 }) bands.Add(dates[i], new BollingerBandElement { Date = dates[i], L = 95.5 });
+            foreach (int i in new[] { 2, 3, 4 }) bands.Add(dates[i], new BollingerBandElement { Date = dates[i], L = 95.5 });
             swings = SwingTradeHelper.FindSwingTrades(prices, ma21, bands);
             Assert.Equal(SwingTrade.TypeOfSwing.LongBand, swings[0].SwingType);
-            Assert.Equal(dates[3], swings[0].CloseDate);
+            Assert.Equal(dates[4], swings[0].CloseDate);
         }
 
         [Fact]
@@ -297,7 +316,8 @@ namespace MarketData.Tests
             double[] returns = Enumerable.Range(1, 4).Select(i => closes[i] / closes[i - 1] - 1).ToArray();
             double mean = returns.Average();
             double stdev = Math.Sqrt(returns.Sum(r => (r - mean) * (r - mean)) / 3);
-            Near((mean - 0.012) / stdev, sharpe, 1e-4);
+            // The stored 1.2 is an annual rate: 0.012 / 12 a month.
+            Near((mean - 0.012 / 12) / stdev, sharpe, 1e-4);
         }
 
         [Fact]

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
+using MarketData.Cache;
 using MarketData.DataAccess;
 using MarketData.MarketDataModel;
 using MarketData.MarketDataModel.GainLoss;
@@ -212,6 +214,21 @@ namespace MarketData.Tests
             {
                 TestDb.Market("delete from prices where symbol='ZZSVP'");
             }
+        }
+
+        [Fact]
+        public void EnterStopsTheServerAndThePriceCacheThatKeepsTheProcessUp()
+        {
+            LocalPriceCache cache = LocalPriceCache.GetInstance();
+            TextReader input = Console.In;
+            Console.SetIn(new StringReader(Environment.NewLine));
+            try { typeof(CustomHeaderHandler).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] }); }
+            finally { Console.SetIn(input); }
+
+            // The cache was disposed: its monitor thread is gone and a new instance is made.
+            LocalPriceCache next = LocalPriceCache.GetInstance();
+            Assert.NotSame(cache, next);
+            next.Dispose();
         }
     }
 

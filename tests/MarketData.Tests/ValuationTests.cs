@@ -118,8 +118,8 @@ namespace MarketData.Tests
             // Ranks are positions in ascending order: ROIC 8 < 9 < 15, earnings yield 0.025 < 0.03 < 0.1, ROC 0.125 < 0.225 < 0.25.
             Assert.Equal(new double[] { 4, 0, 2 }, new[] { "ZZVB1", "ZZVB2", "ZZVB3" }.Select(s => bySymbol[s].TLBRankROIC));
             Assert.Equal(new double[] { 4, 0, 2 }, new[] { "ZZVB1", "ZZVB2", "ZZVB3" }.Select(s => bySymbol[s].TLBRankROC));
-            // Acquirer's multiples 6.7 < 13.3 < 20; the third is below the 200M market cap and ranks 0.
-            Assert.Equal(new double[] { 0, 1, 0 }, new[] { "ZZVB1", "ZZVB2", "ZZVB3" }.Select(s => bySymbol[s].AMRank));
+            // Acquirer's multiples 6.7 < 13.3 < 20 rank descending, the cheapest highest; the third is below the 200M market cap and ranks 0.
+            Assert.Equal(new double[] { 2, 1, 0 }, new[] { "ZZVB1", "ZZVB2", "ZZVB3" }.Select(s => bySymbol[s].AMRank));
         }
 
         [Fact]

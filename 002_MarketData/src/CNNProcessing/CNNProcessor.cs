@@ -201,7 +201,7 @@ namespace MarketData.CNNProcessing
         /// </summary>
         public static void TestPredictAPI()
         {
-            string fileName = @"C:\boneyard\DeepLearning\TestPredictAPIOutput\outputcases_europa.csv";
+            string fileName = ImageHelper.NativePath(@"C:\boneyard\DeepLearning\TestPredictAPIOutput\outputcases_europa.csv");
             CNNClient client = new CNNClient(ConfigurationManager.AppSettings["cnn_host"]);
 
             // Stops before any file is touched when the server does not answer, so an earlier

@@ -109,9 +109,9 @@ namespace MarketData.Helper
                 }
             }
 
-            // The search starts at startIndex + 4, which is older than p4. The return is the first
-            // older day whose close beats the candle high, not a later one.
-            DateTime? dateClose = FindCloseAboveCandle(prices, p2, startIndex + 4);
+            // The search starts at p1, the day after the candle, and moves toward newer days. The
+            // return is the first day after the candle whose close beats the candle high.
+            DateTime? dateClose = FindCloseAboveCandle(prices, p2, startIndex);
 
             swingTrade.SwingType = SwingTrade.TypeOfSwing.Long;
             swingTrade.CandleDate = p2.Date;
@@ -150,7 +150,7 @@ namespace MarketData.Helper
             if (startIndex > prices.Count)
                 return null;
             else {
-                for (int i = startIndex; i < prices.Count; i++)
+                for (int i = startIndex; i >= 0; i--)
                 {
                     Price p = prices[i];
                     if (p.Close > priceCandle.High)

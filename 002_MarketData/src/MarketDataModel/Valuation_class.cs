@@ -172,7 +172,7 @@ namespace MarketData.MarketDataModel
     }
 
     /// <summary>
-    /// Sorts NaN AcquirersMultiple values first, ascending after that.
+    /// Sorts NaN AcquirersMultiple values first, descending after that, as AcquirersMultipleItemSorter does.
     /// </summary>
     public class ValuationsByAcquirersMultiple : IComparer<Valuation>
     {
@@ -181,7 +181,7 @@ namespace MarketData.MarketDataModel
             if (double.IsNaN(v1.AcquirersMultiple) && double.IsNaN(v2.AcquirersMultiple)) return 0;
             if (double.IsNaN(v1.AcquirersMultiple)) return -1;
             if (double.IsNaN(v2.AcquirersMultiple)) return 1;
-            return v1.AcquirersMultiple.CompareTo(v2.AcquirersMultiple);
+            return v2.AcquirersMultiple.CompareTo(v1.AcquirersMultiple);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MarketData.Numerical
         {
         }
         /// <summary>
-        /// Returns (mean monthly return - risk-free rate) / volatility of returns. Returns NaN when
+        /// Returns (mean monthly return - monthly risk-free rate) / volatility of returns. Returns NaN when
         /// no prices are found or any step throws.
         /// </summary>
         public static double GenerateSharpeRatio(string symbol, DateTime startDate, int months = 12)
@@ -26,10 +26,10 @@ namespace MarketData.Numerical
                 Prices prices = Prices.GetMonthlyPrices(symbol, startDate, months);
                 if (prices == null || prices.Count == 0) return double.NaN;
                 
-                 // The rate is looked up at the month start of the first price and divided by 100.
-                 // For example, a stored 4.5 becomes 0.045 before it is subtracted from the mean
-                 // return.
-                 double riskFreecurrent = YieldCurveDA.GetRiskFreeRate(dateGenerator.GetCurrMonthStart(prices[0].Date))/100;
+                 // The annual rate is looked up at the month start of the first price and made a monthly
+                 // fraction. For example, a stored 4.5 becomes 0.045 / 12 = 0.00375 before it is subtracted
+                 // from the mean monthly return.
+                 double riskFreecurrent = YieldCurveDA.GetRiskFreeRate(dateGenerator.GetCurrMonthStart(prices[0].Date))/100/12;
 
                 float[] returns = prices.GetReturns();
                 double averageReturn = Numerics.Mean(ref returns);
@@ -72,8 +72,8 @@ namespace MarketData.Numerical
                     return portfolioHoldingWithSharpeRatio;
                 }
 
-                // Uses the same percent-to-fraction conversion as the symbol overload.
-                double riskFreecurrent = YieldCurveDA.GetRiskFreeRate(dateGenerator.GetCurrMonthStart(prices[0].Date)) / 100;
+                // Uses the same percent-to-monthly-fraction conversion as the symbol overload.
+                double riskFreecurrent = YieldCurveDA.GetRiskFreeRate(dateGenerator.GetCurrMonthStart(prices[0].Date)) / 100 / 12;
 
                 float[] returns = prices.GetReturns();
                 double averageReturn = Numerics.Mean(ref returns);

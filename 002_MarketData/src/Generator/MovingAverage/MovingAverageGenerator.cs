@@ -232,13 +232,13 @@ namespace MarketData.Generator.MovingAverage
                 if( dmaPrice == null || dmaPrice.Count < dayCount)
                     return null;
 
-                for (int i = 0; i < dmaPrice.Count; i++)
+                for (int i = dmaPrice.Count - 1; i >= 0; i--)
                 {
                     DMAPrice simpleCurrAvg = dmaPrice[i];
                     DMAPrice tempMovingAveragePriceDayEMA = new DMAPrice();
-                    // The series is seeded with the simple moving average at index 0, the newest
-                    // date when prices are newest first.
-                    if (i == 0)
+                    // The series is seeded with the simple moving average at the last index, the oldest
+                    // date when prices are newest first, and steps toward the newest.
+                    if (i == dmaPrice.Count - 1)
                     {
                         tempMovingAveragePriceDayEMA.Symbol = simpleCurrAvg.Symbol;
                         tempMovingAveragePriceDayEMA.Date = simpleCurrAvg.Date;
@@ -250,7 +250,7 @@ namespace MarketData.Generator.MovingAverage
                     }
                     else
                     {
-                        DMAPrice previous = dmaPriceExp[dmaPriceExp.Count - 1];
+                        DMAPrice previous = dmaPriceExp[0];
                         tempMovingAveragePriceDayEMA.Symbol = simpleCurrAvg.Symbol;
                         tempMovingAveragePriceDayEMA.Date = simpleCurrAvg.Date;
                         tempMovingAveragePriceDayEMA.CurrentPrice = simpleCurrAvg.CurrentPrice;
@@ -258,9 +258,9 @@ namespace MarketData.Generator.MovingAverage
                         tempMovingAveragePriceDayEMA.MinPrice = simpleCurrAvg.MinPrice;
 
                         // EMA = prev + k*(close - prev); e.g. prev 100, close 110, k 0.2 gives
-                        // 102. Each step uses the previous element in list order.
+                        // 102. Each step uses the day before; inserting at 0 keeps the list newest first.
                         tempMovingAveragePriceDayEMA.AVGPrice = (previous.AVGPrice + _2overNplus1 * (simpleCurrAvg.CurrentPrice - previous.AVGPrice));
-                        dmaPriceExp.Add(tempMovingAveragePriceDayEMA);
+                        dmaPriceExp.Insert(0, tempMovingAveragePriceDayEMA);
 
                     }
                 }
