@@ -247,20 +247,25 @@ namespace MarketData.Tests
             Assert.Null(OverExtendedIndicator.IsOverextended("ZZIOVXNONE", last, 20));
         }
 
-        [Fact]
-        public void SwingTradeBelowTheAverageAndBelowTheLowerBand()
+        // Newest first: a close above the candle high, p1, candle, bottom, p4, and an older close above the candle high.
+        private static Prices SwingSeries(List<DateTime> dates, DMAPricesByDate ma21)
         {
-            // Newest first: a close above the candle high, p1, candle, bottom, p4, and an older close above the candle high.
             double[] lows = { 97, 96, 95, 94, 96, 97 };
             double[] closes = { 98, 96.5, 95.5, 94.5, 96.5, 97.5 };
-            List<DateTime> dates = new DateGenerator().GenerateHistoricalDates(new DateTime(2023, 6, 30), lows.Length);
             Prices prices = new Prices();
             for (int i = lows.Length - 1; i >= 0; i--)
                 prices.Add(new Price { Symbol = "ZZISW", Date = dates[i], Low = lows[i], High = lows[i] + 2, Close = closes[i] });
-            DMAPricesByDate ma21 = new DMAPricesByDate();
             ma21.Add(dates[1], new DMAPrice { Date = dates[1], AVGPrice = 100 });
+            return prices;
+        }
 
-            SwingTrades swings = SwingTradeHelper.FindSwingTrades(prices, ma21);
+        [Fact]
+        public void SwingTradeBelowTheAverage()
+        {
+            List<DateTime> dates = new DateGenerator().GenerateHistoricalDates(new DateTime(2023, 6, 30), 6);
+            DMAPricesByDate ma21 = new DMAPricesByDate();
+
+            SwingTrades swings = SwingTradeHelper.FindSwingTrades(SwingSeries(dates, ma21), ma21);
             Assert.Single(swings);
             Assert.Equal(SwingTrade.TypeOfSwing.Long, swings[0].SwingType);
             Assert.Equal(dates[2], swings[0].CandleDate);
@@ -268,12 +273,22 @@ namespace MarketData.Tests
             // The close after the candle, not the older one; the entry is the next business day.
             Assert.Equal(dates[0], swings[0].CloseDate);
             Assert.Equal(new DateGenerator().FindNextBusinessDay(dates[0]), swings[0].EntryDate);
+        }
 
+        [Fact]
+        public void BandSwingTradeIsEnteredAfterItsCandle()
+        {
+            List<DateTime> dates = new DateGenerator().GenerateHistoricalDates(new DateTime(2023, 6, 30), 6);
+            DMAPricesByDate ma21 = new DMAPricesByDate();
+            // The lower band lies above the lows of the candle and the bottom, below the low of p4.
             BollingerBandElementsByDate bands = new BollingerBandElementsByDate();
             foreach (int i in new[] { 2, 3, 4 }) bands.Add(dates[i], new BollingerBandElement { Date = dates[i], L = 95.5 });
-            swings = SwingTradeHelper.FindSwingTrades(prices, ma21, bands);
+
+            SwingTrades swings = SwingTradeHelper.FindSwingTrades(SwingSeries(dates, ma21), ma21, bands);
             Assert.Equal(SwingTrade.TypeOfSwing.LongBand, swings[0].SwingType);
-            Assert.Equal(dates[4], swings[0].CloseDate);
+            Assert.Equal(dates[2], swings[0].CandleDate);
+            Assert.Equal(dates[1], swings[0].CloseDate);
+            Assert.True(swings[0].EntryDate > swings[0].CandleDate);
         }
 
         [Fact]

@@ -103,7 +103,7 @@ namespace MarketData.Helper
                     swingTrade.CandleDate = p2.Date;
                     swingTrade.CandleHigh = p2.High;
                     swingTrade.StopPrice = p2.Low;
-                    swingTrade.CloseDate = p4.Date;
+                    swingTrade.CloseDate = p1.Date;
                     swingTrade.EntryDate = dg.FindNextBusinessDay(swingTrade.CloseDate);
                     return swingTrade;
                 }
