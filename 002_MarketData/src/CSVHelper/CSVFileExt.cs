@@ -428,8 +428,8 @@ namespace MarketData.CSVHelper
         }
 
         /// <summary>
-        /// Writes the value into every row. With no rows, a single empty row is added first, but
-        /// writing into it throws because it has no cells.
+        /// Writes the value into every row. With no rows, a single row with one empty cell per
+        /// column is added first, and the value is written into it.
         /// </summary>
         public void SetRowData(string columnName, string value)
         {
@@ -445,7 +445,7 @@ namespace MarketData.CSVHelper
                 return;
 
             if (0 == rows.Count)
-                rows.Add(new List<string>());
+                rows.Add(Enumerable.Repeat("", columns.Count).ToList());
 
             for (int idx = 0; idx < rows.Count; idx++)
             {
@@ -787,6 +787,7 @@ namespace MarketData.CSVHelper
             catch (System.Exception ex)
             {
                 MDTrace.WriteLine(LogLevel.DEBUG, string.Format("CreateColumns :{0}", ex));
+                throw;
             }
 
         }
