@@ -12,12 +12,13 @@ namespace MarketData.CSVHelper
 
         /// <summary>
         /// Fields may be quoted, with "" inside quotes. The outer quotes are stripped, but doubled
-        /// quotes are kept as they are. The delim parameter is ignored, and the pattern always
-        /// splits on commas. An empty line still yields one empty field.
+        /// quotes are kept as they are. The line is split on the delim character.
+        /// An empty line still yields one empty field.
         /// </summary>
         public static string[] ParseDelimitedString(string arguments, char delim = ',')
         {
-            var regex = new Regex("(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)");
+            var d = "\\u" + ((int)delim).ToString("X4");
+            var regex = new Regex("(?<=^|" + d + ")(\"(?:[^\"]|\"\")*\"|[^" + d + "]*)");
             var args = new List<string>();
             foreach (Match m in regex.Matches(arguments))
             {
