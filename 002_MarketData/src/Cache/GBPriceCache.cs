@@ -210,17 +210,20 @@ namespace MarketData.Cache
         /// <returns></returns>
         public Price GetRealtimePrice(string symbol)
         {
-            // The real-time quote cache is read and written without a lock, while the monitor
-            // thread clears it under thisLock.
-            if (realTimePriceCache.ContainsKey(symbol))
-                return realTimePriceCache[symbol];
-
-            Price realtimePrice = MarketDataHelper.GetLatestPrice(symbol);
-            if (realtimePrice != null)
+            // The real-time quote cache is read and written under thisLock, the same lock the
+            // monitor thread holds when it clears it.
+            lock (thisLock)
             {
-                realTimePriceCache.Add(symbol, realtimePrice);
+                if (realTimePriceCache.ContainsKey(symbol))
+                    return realTimePriceCache[symbol];
+
+                Price realtimePrice = MarketDataHelper.GetLatestPrice(symbol);
+                if (realtimePrice != null)
+                {
+                    realTimePriceCache.Add(symbol, realtimePrice);
+                }
+                return realtimePrice;
             }
-            return realtimePrice;
         }
 
         /// <summary>
