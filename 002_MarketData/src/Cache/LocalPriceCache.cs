@@ -59,7 +59,7 @@ namespace MarketData.Cache
         /// </summary>
         public void Clear()
         {
-            lock (thisLock)
+            lock (typeof(LocalPriceCache))
             {
                 priceCache = new Dictionary<string, PricesByDate>();
             }
@@ -111,7 +111,7 @@ namespace MarketData.Cache
         /// </summary>
         public void Refresh()
         {
-            // Every method here locks on the type except Clear, Dispose and the monitor thread,
+            // Every method here locks on the type except Dispose and the monitor thread,
             // which use thisLock.
             lock (typeof(LocalPriceCache))
             {
@@ -382,16 +382,19 @@ namespace MarketData.Cache
         /// <returns></returns>
         public long Count()
         {
-            // Reads the dictionary without the type lock that the mutators use.
-            long count = (long)0;
-            List<string> symbolList = priceCache.Keys.ToList();
-            foreach (string symbol in symbolList)
+            // Reads the dictionary under the type lock that the mutators use.
+            lock (typeof(LocalPriceCache))
             {
-                PricesByDate pricesByDate = priceCache[symbol];
-                count += pricesByDate.Count;
-            }
+                long count = (long)0;
+                List<string> symbolList = priceCache.Keys.ToList();
+                foreach (string symbol in symbolList)
+                {
+                    PricesByDate pricesByDate = priceCache[symbol];
+                    count += pricesByDate.Count;
+                }
 
-            return count;
+                return count;
+            }
         }
 
         /// <summary>
