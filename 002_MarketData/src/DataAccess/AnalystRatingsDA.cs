@@ -4,6 +4,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
 
 namespace MarketData.DataAccess
@@ -64,7 +65,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -145,7 +146,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -333,7 +334,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -409,7 +410,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -480,7 +481,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -549,7 +550,7 @@ namespace MarketData.DataAccess
                     AnalystRating analystRating = new AnalystRating();
                     analystRating.Date = sqlReader.GetDateTime(0);
                     analystRating.Symbol = sqlReader.GetString(1);
-                    analystRating.CompanyName = sqlReader.GetString(2);
+                    analystRating.CompanyName = sqlReader.IsDBNull(2) ? null : sqlReader.GetString(2);
                     analystRating.BrokerageFirm = sqlReader.GetString(3);
                     analystRating.Type = sqlReader.GetString(4);
                     analystRating.RatingsChange = sqlReader.GetString(5);
@@ -671,7 +672,7 @@ namespace MarketData.DataAccess
                     // NaN marks an absent price target and is stored as SQL null. Any other value
                     // is written as a numeric literal.
                     if(!double.IsNaN(analystRating.PriceTarget))
-                        sb.Append(analystRating.PriceTarget);
+                        sb.Append(analystRating.PriceTarget.ToString(CultureInfo.InvariantCulture));
                     else
                         sb.Append("null");
                     sb.Append(")");
