@@ -3,6 +3,7 @@ namespace MarketData.DataAccess
 	using System;
 	using System.Data;
 	using System.Text;
+	using System.Globalization;
 	using System.Collections.Generic;
 
 	using MySql.Data.MySqlClient;
@@ -748,26 +749,26 @@ namespace MarketData.DataAccess
 
 					// NaN is the in-memory marker for a missing figure and is written as SQL null.
 					// Other values are appended as text by StringBuilder.
-					if (Double.IsNaN(balanceSheet.LongTermDebt) == false) queryStr.Append(balanceSheet.LongTermDebt).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.OtherLiabilities) == false) queryStr.Append(balanceSheet.OtherLiabilities).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.DeferredLongTermLiabilities) == false) queryStr.Append(balanceSheet.DeferredLongTermLiabilities).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.MinorityInterest) == false) queryStr.Append(balanceSheet.MinorityInterest).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.NegativeGoodwill) == false) queryStr.Append(balanceSheet.NegativeGoodwill).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.TotalStockHolderEquity) == false) queryStr.Append(balanceSheet.TotalStockHolderEquity).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.Inventory) == false) queryStr.Append(balanceSheet.Inventory).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.PropertyPlantAndEquipment) == false) queryStr.Append(balanceSheet.PropertyPlantAndEquipment).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.IntangibleAssets) == false) queryStr.Append(balanceSheet.IntangibleAssets).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.AccumulatedAmortization) == false) queryStr.Append(balanceSheet.AccumulatedAmortization).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.Goodwill) == false) queryStr.Append(balanceSheet.Goodwill).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.LongTermDebt) == false) queryStr.Append(balanceSheet.LongTermDebt.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.OtherLiabilities) == false) queryStr.Append(balanceSheet.OtherLiabilities.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.DeferredLongTermLiabilities) == false) queryStr.Append(balanceSheet.DeferredLongTermLiabilities.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.MinorityInterest) == false) queryStr.Append(balanceSheet.MinorityInterest.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.NegativeGoodwill) == false) queryStr.Append(balanceSheet.NegativeGoodwill.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.TotalStockHolderEquity) == false) queryStr.Append(balanceSheet.TotalStockHolderEquity.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.Inventory) == false) queryStr.Append(balanceSheet.Inventory.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.PropertyPlantAndEquipment) == false) queryStr.Append(balanceSheet.PropertyPlantAndEquipment.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.IntangibleAssets) == false) queryStr.Append(balanceSheet.IntangibleAssets.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.AccumulatedAmortization) == false) queryStr.Append(balanceSheet.AccumulatedAmortization.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.Goodwill) == false) queryStr.Append(balanceSheet.Goodwill.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
 
 					// Written with the same 0-for-Annual rule that the readers decode.
 					queryStr.Append(BalanceSheet.PeriodType.Annual.Equals(balanceSheet.Period) ? 0 : 1).Append(",");
 
-					if (Double.IsNaN(balanceSheet.TotalAssets) == false) queryStr.Append(balanceSheet.TotalAssets).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.TotalCurrentAssets) == false) queryStr.Append(balanceSheet.TotalCurrentAssets).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.TotalLiabilities) == false) queryStr.Append(balanceSheet.TotalLiabilities).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.TotalCurrentLiabilities) == false) queryStr.Append(balanceSheet.TotalCurrentLiabilities).Append(","); else queryStr.Append("null").Append(",");
-					if (Double.IsNaN(balanceSheet.CashAndCashEquivalents) == false) queryStr.Append(balanceSheet.CashAndCashEquivalents).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.TotalAssets) == false) queryStr.Append(balanceSheet.TotalAssets.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.TotalCurrentAssets) == false) queryStr.Append(balanceSheet.TotalCurrentAssets.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.TotalLiabilities) == false) queryStr.Append(balanceSheet.TotalLiabilities.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.TotalCurrentLiabilities) == false) queryStr.Append(balanceSheet.TotalCurrentLiabilities.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
+					if (Double.IsNaN(balanceSheet.CashAndCashEquivalents) == false) queryStr.Append(balanceSheet.CashAndCashEquivalents.ToString(CultureInfo.InvariantCulture)).Append(","); else queryStr.Append("null").Append(",");
 
 					queryStr.Append("'").Append(Utility.DateTimeToStringYYYYHMMHDD(modified)).Append("'");
 					queryStr.Append(")");
