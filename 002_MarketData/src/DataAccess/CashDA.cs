@@ -37,6 +37,8 @@ namespace MarketData.DataAccess
                 // The previous balance is read on its own connection before this transaction
                 // begins, so it reflects the last committed row of the account.
                 double lastBalance = GetBalance(cashTransaction.Account);
+                if (Double.IsNaN(lastBalance))
+                    lastBalance = 0;
                 sqlConnection = SqlUtils.CreateMySqlConnection(MainDataSource.Instance.LocateDataSource("portfolio_data"));
                 sqlTransaction = sqlConnection.BeginTransaction();
                 StringBuilder sb = new StringBuilder();
@@ -47,17 +49,20 @@ namespace MarketData.DataAccess
                 sb.Append("@account").Append(",");
                 sb.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(cashTransaction.TransactionDate))).Append(",");
                 sb.Append("@description").Append(",");
-                sb.Append(cashTransaction.Credit).Append(",");
-                sb.Append(cashTransaction.Debit).Append(",");
+                sb.Append("@credit").Append(",");
+                sb.Append("@debit").Append(",");
                 // The row gets the same sum that was just assigned to Balance. For a new account
-                // GetBalance returns NaN, and NaN is carried into both of them.
-                sb.Append((lastBalance + cashTransaction.Credit - cashTransaction.Debit)).Append(")");
+                // GetBalance returns NaN, and the previous balance is taken as 0.
+                sb.Append("@balance").Append(")");
                 sqlStatement = sb.ToString();
                 sqlCommand = new MySqlCommand(sqlStatement, sqlConnection, sqlTransaction);
                 // A null account or description is sent as DBNull instead of leaving the parameter
                 // without a value.
                 sqlCommand.Parameters.AddWithValue("@account", (object)cashTransaction.Account ?? DBNull.Value);
                 sqlCommand.Parameters.AddWithValue("@description", (object)cashTransaction.Description ?? DBNull.Value);
+                sqlCommand.Parameters.AddWithValue("@credit", cashTransaction.Credit);
+                sqlCommand.Parameters.AddWithValue("@debit", cashTransaction.Debit);
+                sqlCommand.Parameters.AddWithValue("@balance", (lastBalance + cashTransaction.Credit - cashTransaction.Debit));
                 sqlCommand.CommandTimeout = SqlUtils.COMMAND_TIMEOUT;
                 sqlCommand.ExecuteNonQuery();
                 sqlTransaction.Commit();
