@@ -4,6 +4,7 @@ using MarketData.Utils;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -425,39 +426,39 @@ namespace MarketData.DataAccess
                     // NaN marks a value as absent and is written as SQL null. The read methods
                     // leave absent values at their property defaults.
                     if (!Double.IsNaN(cashflowStatement.DepreciationAndAmortization))
-                        sb.Append(cashflowStatement.DepreciationAndAmortization).Append(",");
+                        sb.Append(cashflowStatement.DepreciationAndAmortization.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.DeferredIncomeTaxes))
-                        sb.Append(cashflowStatement.DeferredIncomeTaxes).Append(",");
+                        sb.Append(cashflowStatement.DeferredIncomeTaxes.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.StockBasedCompensation))
-                        sb.Append(cashflowStatement.StockBasedCompensation).Append(",");
+                        sb.Append(cashflowStatement.StockBasedCompensation.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.AccountsReceivable))
-                        sb.Append(cashflowStatement.AccountsReceivable).Append(",");
+                        sb.Append(cashflowStatement.AccountsReceivable.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.Inventory))
-                        sb.Append(cashflowStatement.Inventory).Append(",");
+                        sb.Append(cashflowStatement.Inventory.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.AccountsPayable))
-                        sb.Append(cashflowStatement.AccountsPayable).Append(",");
+                        sb.Append(cashflowStatement.AccountsPayable.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.AccruedLiabilities))
-                        sb.Append(cashflowStatement.AccruedLiabilities).Append(",");
+                        sb.Append(cashflowStatement.AccruedLiabilities.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.OperatingCashflow))
-                        sb.Append(cashflowStatement.OperatingCashflow).Append(",");
+                        sb.Append(cashflowStatement.OperatingCashflow.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     if (!Double.IsNaN(cashflowStatement.FreeCashflow))
-                        sb.Append(cashflowStatement.FreeCashflow).Append(",");
+                        sb.Append(cashflowStatement.FreeCashflow.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         sb.Append("null").Append(",");
                     // Annual is stored as 0 and every other period as 1, the same encoding the
