@@ -38,7 +38,7 @@ namespace MarketData.DataAccess
                 // in the finally block.
                 sqlTransaction = sqlConnection.BeginTransaction(IsolationLevel.ReadCommitted, "");
 
-                if (companyProfile.Industry != null || companyProfile.Sector != null)
+                if (!string.IsNullOrEmpty(companyProfile.Industry) || !string.IsNullOrEmpty(companyProfile.Sector))
                 {
                     StringBuilder securityMasterSql = new StringBuilder();
                     securityMasterSql.Append("update securitymaster ");
