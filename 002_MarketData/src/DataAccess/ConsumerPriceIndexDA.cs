@@ -299,9 +299,13 @@ namespace MarketData.DataAccess
                     DeletePriceIndex(priceIndex.Code, priceIndex.AsOf, sqlCommand, sqlTransaction);
                 }
 
-                // The insert result is also ignored, so Commit runs and true is returned even if
-                // the insert failed and was only logged.
-                InsertPriceIndices(priceIndices, sqlCommand, sqlTransaction);
+                // If the insert fails the transaction is rolled back, so the deletes are undone
+                // and false is returned. An empty list has nothing to insert.
+                if (priceIndices.Count > 0 && !InsertPriceIndices(priceIndices, sqlCommand, sqlTransaction))
+                {
+                    sqlTransaction.Rollback();
+                    return false;
+                }
 
                 sqlTransaction.Commit();
                 sqlTransaction.Dispose();
@@ -403,10 +407,9 @@ namespace MarketData.DataAccess
                     sb.Append("insert into PriceIndex(index_code,index_name,index_value,as_of,source,modified)values(");
                     sb.Append(SqlUtils.ToSqlString(priceIndex.Code)).Append(",");
                     sb.Append(SqlUtils.ToSqlString(priceIndex.Name)).Append(",");
-                    // The value is appended with the current culture's number format. A culture
-                    // that uses a comma decimal separator would write, for example, 1,5 for 1.5,
-                    // which the SQL would read as two values.
-                    sb.Append(priceIndex.Value).Append(",");
+                    // The value is appended with the invariant number format, so the decimal
+                    // separator is always a point whatever the current culture.
+                    sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}", priceIndex.Value)).Append(",");
                     sb.Append(SqlUtils.SqlDate(priceIndex.AsOf, true)).Append(",");
                     sb.Append(SqlUtils.ToSqlString(priceIndex.Source)).Append(",");
                     sb.Append(SqlUtils.SqlDate(modified, true));
