@@ -66,9 +66,9 @@ namespace MarketData.DataAccess
                     maxDate = mySqlDataReader.GetDateTime(0);
 
                 // A stored date has no time part, so it can be earlier than an asof that carries a
-                // time. In that case the match found above is discarded and null is returned. This
-                // keeps only dates that are not before asof, even though the query allowed them.
-                if (maxDate<asof)
+                // time. Such a match is kept; only a date later than asof is discarded and null is
+                // returned.
+                if (maxDate>asof)
                 {
                     maxDate = null;
                     return maxDate;
@@ -134,10 +134,10 @@ namespace MarketData.DataAccess
                     sqlStringBuilder.Append("@sourceCurrency").Append(",");
                     sqlStringBuilder.Append("@destinationCurrency").Append(",");
                     sqlStringBuilder.Append("@destinationCurrencyName").Append(",");
-                    // The rate values are formatted with the current culture, like the price index
-                    // values. Only the date literal and the three text fields avoid this.
-                    sqlStringBuilder.Append(ce.UnitsPerSource).Append(",");
-                    sqlStringBuilder.Append(ce.SourcePerUnit);
+                    // The rate values are formatted with the invariant culture so the SQL literal
+                    // always uses a period as the decimal separator.
+                    sqlStringBuilder.Append(ce.UnitsPerSource.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(",");
+                    sqlStringBuilder.Append(ce.SourcePerUnit.ToString(System.Globalization.CultureInfo.InvariantCulture));
                     sqlStringBuilder.Append(")");
                     string query = sqlStringBuilder.ToString();
 
