@@ -1,6 +1,7 @@
 using MarketData.MarketDataModel;
 using MySql.Data.MySqlClient;
 using System;
+using System.Collections.Generic;
 using System.Text;
 using MarketData.Utils;
 
@@ -65,11 +66,8 @@ namespace MarketData.DataAccess
         {
             DictionaryCollection dictionaryCollection = new DictionaryCollection();
             dictionaryCollection.Add(dictionaryElement);
-            // The result of the collection insert is discarded, so this method returns true even
-            // when the insert failed and was rolled back.
-            InsertDictionaryCollection(dictionaryCollection);
-
-            return true;
+            // The result of the collection insert is returned to the caller.
+            return InsertDictionaryCollection(dictionaryCollection);
         }
 
         /// <summary>
@@ -94,15 +92,16 @@ namespace MarketData.DataAccess
 
                 // Neither time value is used by the statements below.
                 DateTime curUtcTime = localTime;
+                HashSet<Tuple<string, string>> insertedElements = new HashSet<Tuple<string, string>>();
 
                 foreach (DictionaryElement dictionaryElement in dictionaryCollection)
                 {
                     sb_Sql = new StringBuilder();
 
                     // The existence check runs on its own new connection outside this transaction,
-                    // so it does not see rows inserted earlier in this same loop; a collection
-                    // holding the same word and part of speech twice will try to insert both.
-                    if (ContainsDictionaryElement(dictionaryElement))
+                    // so it does not see rows inserted earlier in this same loop; elements already
+                    // inserted in this loop are tracked locally and skipped.
+                    if (!insertedElements.Add(Tuple.Create(dictionaryElement.Word, dictionaryElement.PartOfSpeech ?? "")) || ContainsDictionaryElement(dictionaryElement))
                     {
                         continue;
                     }
@@ -202,8 +201,8 @@ namespace MarketData.DataAccess
         }
 
         /// <summary>
-        /// Wraps one element in a collection and returns the batch result, unlike
-        /// InsertDictionaryElement which always returns true.
+        /// Wraps one element in a collection and returns the batch result, as
+        /// InsertDictionaryElement does.
         /// </summary>
         public static bool UpdateDictionaryElement(DictionaryElement dictionaryElement)
         {
@@ -231,11 +230,10 @@ namespace MarketData.DataAccess
 
                 foreach (DictionaryElement dictionaryElement in dictionaryCollection)
                 {
-                    // The existence check matches word and part of speech together, so an element
-                    // carrying a changed part of speech usually finds no matching row and is
-                    // skipped; in practice only elements whose part of speech already matches one
-                    // row reach the update.
-                    if (!ContainsDictionaryElement(dictionaryElement))
+                    // The existence check matches word and part of speech together; an element whose
+                    // part of speech is already stored needs no change and is skipped, and a word
+                    // with no rows is left untouched by the update below.
+                    if (ContainsDictionaryElement(dictionaryElement))
                     {
                         continue;
                     }
