@@ -320,10 +320,9 @@ namespace MarketData.DataAccess
                     sb.Append("insert into dividendhistory(symbol,dividend_type,cash_amount,div_ex_date,declaration_date,record_date,payment_date,modified)values(");
                     sb.Append("@symbol").Append(",");
                     sb.Append("@dividendType").Append(",");
-                    // The cash amount goes into the SQL text through StringBuilder.Append(double),
-                    // which formats with the current culture; only symbol and dividend type are
-                    // passed as parameters.
-                    if (currDivItem.CashAmount == null) sb.Append("null").Append(","); else sb.Append(currDivItem.CashAmount.Value).Append(",");
+                    // The cash amount goes into the SQL text formatted with the invariant culture;
+                    // only symbol and dividend type are passed as parameters.
+                    if (currDivItem.CashAmount == null) sb.Append("null").Append(","); else sb.Append(currDivItem.CashAmount.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(",");
                     sb.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(currDivItem.DivExDate))).Append(",");
                     if (currDivItem.DeclarationDate == null) sb.Append("null").Append(","); else sb.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(currDivItem.DeclarationDate.Value))).Append(",");
                     if (currDivItem.RecordDate == null) sb.Append("null").Append(","); else sb.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(currDivItem.RecordDate.Value))).Append(",");
@@ -370,8 +369,7 @@ namespace MarketData.DataAccess
 
         /// <summary>
         /// Runs only inside the caller's connection and transaction. Any exception is logged and
-        /// swallowed here, so the caller goes on to insert even when a delete failed; the caller
-        /// never learns of it.
+        /// rethrown, so the caller's transaction is not committed.
         /// </summary>
         public static void DeleteDividendHistory(DividendHistory dividendHistory, MySqlConnection sqlConnection, MySqlTransaction sqlTransaction)
         {
@@ -398,7 +396,7 @@ namespace MarketData.DataAccess
             catch (Exception exc)
             {
                 MDTrace.WriteLine(LogLevel.DEBUG, exc);
-
+                throw;
             }
             finally
             {
