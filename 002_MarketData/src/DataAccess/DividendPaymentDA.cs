@@ -233,17 +233,17 @@ namespace MarketData.DataAccess
 
                 // The account filter applies only when no wildcard entry is present. Example:
                 // accounts {"A","B"} with symbols {CONST_ALL} filters on account alone.
-                if (!accounts.Contains(Constants.CONST_ALL) && !accounts.Contains(""))
+                if (accounts != null && accounts.Count > 0 && !accounts.Contains(Constants.CONST_ALL) && !accounts.Contains(""))
                 {
                     strBuilder.Append("where account in ").Append(SqlUtils.CreateInClause(accounts)).Append(" ");
 
                     // The symbol filter is added only when the symbol list has entries and no
                     // wildcard, so an empty symbol list means every symbol for the chosen
                     // accounts.
-                    if (!symbols.Contains(Constants.CONST_ALL) && symbols.Count > 0 && !symbols.Contains(""))
+                    if (symbols != null && !symbols.Contains(Constants.CONST_ALL) && symbols.Count > 0 && !symbols.Contains(""))
                         strBuilder.Append("and symbol in ").Append(SqlUtils.CreateInClause(symbols)).Append(" ");
                 }
-                else if (!symbols.Contains(Constants.CONST_ALL) && symbols.Count > 0 && !symbols.Contains(""))
+                else if (symbols != null && !symbols.Contains(Constants.CONST_ALL) && symbols.Count > 0 && !symbols.Contains(""))
                     strBuilder.Append("where symbol in ").Append(SqlUtils.CreateInClause(symbols)).Append(" ");
 
                 // Each clause above ends with a space, and this one starts with a space, so the
