@@ -165,8 +165,8 @@ namespace MarketData.DataAccess
                 foreach (string etfSymbol in etfSymbols)
                 {
                     // The existence check runs on a separate connection; the delete itself runs
-                    // inside the transaction. The delete result is not checked.
-                    if (HaveETFHoldings(etfSymbol)) DeleteETFHoldings(etfSymbol, sqlConnection, sqlTransaction);
+                    // inside the transaction. A failed delete abandons the whole update.
+                    if (HaveETFHoldings(etfSymbol) && !DeleteETFHoldings(etfSymbol, sqlConnection, sqlTransaction)) return false;
 
                 }
 
@@ -178,9 +178,8 @@ namespace MarketData.DataAccess
                     stringBuilder.Append(SqlUtils.ToSqlString(etfHolding.ETFSymbol)).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(etfHolding.HoldingSymbol)).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(etfHolding.HoldingSymbolShareClass)).Append(",");
-                    // The percentage is appended with current culture formatting, as with the
-                    // indicator values.
-                    stringBuilder.Append(etfHolding.PercentOfAssets).Append(",");
+                    // The percentage is appended with invariant culture formatting.
+                    stringBuilder.Append(etfHolding.PercentOfAssets.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(etfHolding.HoldingCompanyName)).Append(",");
                     // The modified column receives the date text built by
                     // Utility.DateTimeToStringYYYYHMMHDD.
