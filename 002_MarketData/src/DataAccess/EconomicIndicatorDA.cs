@@ -6,6 +6,7 @@ using MySql.Data.MySqlClient;
 using MarketData.Utils;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace MarketData.DataAccess
 {
@@ -122,18 +123,15 @@ namespace MarketData.DataAccess
                 for (int ii = 0; ii < countryCodes.Count; ++ii)
                 {
                     string countryCode = countryCodes[ii];
-                    // The year list is built from the whole input, not from this country's rows,
-                    // so a country is cleared for every year any country has. With rows for US
-                    // 2020 and DE 2021, both US and DE lose 2020 and 2021.
-                    List<int> years = (from economicIndicator in economicIndicators.Cast<EconomicIndicator>() select economicIndicator.Year).Distinct().ToList<int>();
-                    // The return value is ignored, so a failed delete does not stop the insert
-                    // that follows.
-                    DeleteEconomicIndicator(countryCode, years, mySqlCommand, mySqlTransaction);
+                    // The year list is built from this country's rows only, so a country is
+                    // cleared only for the years it has new data for.
+                    List<int> years = (from economicIndicator in economicIndicators.Cast<EconomicIndicator>() where economicIndicator.CountryCode == countryCode select economicIndicator.Year).Distinct().ToList<int>();
+                    // A failed delete stops the method; the uncommitted work is discarded.
+                    if (!DeleteEconomicIndicator(countryCode, years, mySqlCommand, mySqlTransaction)) return false;
                 }
 
-                // The insert result is also ignored; the transaction is committed and true
-                // returned even if the helper caught an exception and returned false.
-                InsertEconomicIndicators(economicIndicators, mySqlCommand, mySqlTransaction);
+                // A failed insert also stops the method without committing.
+                if (economicIndicators.Cast<EconomicIndicator>().Any() && !InsertEconomicIndicators(economicIndicators, mySqlCommand, mySqlTransaction)) return false;
 
                 mySqlTransaction.Commit();
                 mySqlTransaction.Dispose();
@@ -229,9 +227,9 @@ namespace MarketData.DataAccess
                     stringBuilder.Append(SqlUtils.ToSqlString(economicIndicator.CountryName)).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(economicIndicator.IndicatorCode)).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(economicIndicator.IndicatorName)).Append(",");
-                    // The double is appended with the current culture's formatting, so a culture
-                    // using a comma decimal separator changes the SQL text.
-                    stringBuilder.Append(economicIndicator.IndicatorValue).Append(",");
+                    // The double is appended with invariant formatting, so the SQL text does not
+                    // depend on the current culture.
+                    stringBuilder.Append(economicIndicator.IndicatorValue.ToString(CultureInfo.InvariantCulture)).Append(",");
                     stringBuilder.Append(economicIndicator.Year).Append(",");
                     stringBuilder.Append(SqlUtils.ToSqlString(economicIndicator.Source));
                     stringBuilder.Append(");");
