@@ -162,9 +162,8 @@ namespace MarketData.DataAccess
                     headline.Entry = reader.GetString(2);
                     headline.Source = reader.GetString(3);
                     headline.Modified = reader.GetDateTime(4);
-                    // GetString throws on NULL, so one headline without a securitymaster match
-                    // ends the loop, and only the rows read before it are returned.
-                    headline.CompanyName = reader.GetString(5);
+                    // A headline without a securitymaster match has a NULL company, read as null.
+                    headline.CompanyName = reader.IsDBNull(5) ? null : reader.GetString(5);
                     headlines.Add(headline);
                 }
                 return headlines;
@@ -220,7 +219,7 @@ namespace MarketData.DataAccess
                     headline.Entry = reader.GetString(2);
                     headline.Source = reader.GetString(3);
                     headline.Modified = reader.GetDateTime(4);
-                    headline.CompanyName = reader.GetString(5);
+                    headline.CompanyName = reader.IsDBNull(5) ? null : reader.GetString(5);
                     headlines.Add(headline);
                 }
                 return headlines;
@@ -277,7 +276,7 @@ namespace MarketData.DataAccess
                     headline.Entry = reader.GetString(2);
                     headline.Source = reader.GetString(3);
                     headline.Modified = reader.GetDateTime(4);
-                    headline.CompanyName = reader.GetString(5);
+                    headline.CompanyName = reader.IsDBNull(5) ? null : reader.GetString(5);
                     headlines.Add(headline);
                 }
                 return headlines;
@@ -335,7 +334,7 @@ namespace MarketData.DataAccess
                     headline.Entry = reader.GetString(2);
                     headline.Source = reader.GetString(3);
                     headline.Modified = reader.GetDateTime(4);
-                    headline.CompanyName = reader.GetString(5);
+                    headline.CompanyName = reader.IsDBNull(5) ? null : reader.GetString(5);
                     headlines.Add(headline);
                 }
                 return headlines;
@@ -391,7 +390,7 @@ namespace MarketData.DataAccess
                     headline.Entry = reader.GetString(2);
                     headline.Source = reader.GetString(3);
                     headline.Modified = reader.GetDateTime(4);
-                    headline.CompanyName = reader.GetString(5);
+                    headline.CompanyName = reader.IsDBNull(5) ? null : reader.GetString(5);
                     headlines.Add(headline);
                 }
                 return headlines;
