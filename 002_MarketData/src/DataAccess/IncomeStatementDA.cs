@@ -4,6 +4,7 @@ using MarketData.Utils;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace MarketData.DataAccess
@@ -782,17 +783,17 @@ namespace MarketData.DataAccess
 
                     // A NaN value is written as NULL. The read methods skip NULL columns, so such
                     // a field is not set when the statement is read back.
-                    if (!Double.IsNaN(incomeStatement.TotalRevenue)) { sbQuery.Append(incomeStatement.TotalRevenue).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.CostOfRevenue)) { sbQuery.Append(incomeStatement.CostOfRevenue).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.IncomeTaxExpense)) { sbQuery.Append(incomeStatement.IncomeTaxExpense).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.GrossProfit)) { sbQuery.Append(incomeStatement.GrossProfit).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.NetIncome)) { sbQuery.Append(incomeStatement.NetIncome).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.SGA)) { sbQuery.Append(incomeStatement.SGA).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.NetIncomeApplicableToCommonShares)) { sbQuery.Append(incomeStatement.NetIncomeApplicableToCommonShares).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.EBIT)) { sbQuery.Append(incomeStatement.EBIT).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.OperatingExpenses)) { sbQuery.Append(incomeStatement.OperatingExpenses).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.ResearchAndDevelopment)) { sbQuery.Append(incomeStatement.ResearchAndDevelopment).Append(","); } else { sbQuery.Append("null").Append(","); }
-                    if (!Double.IsNaN(incomeStatement.InterestExpense)) { sbQuery.Append(incomeStatement.InterestExpense).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.TotalRevenue)) { sbQuery.Append(incomeStatement.TotalRevenue.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.CostOfRevenue)) { sbQuery.Append(incomeStatement.CostOfRevenue.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.IncomeTaxExpense)) { sbQuery.Append(incomeStatement.IncomeTaxExpense.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.GrossProfit)) { sbQuery.Append(incomeStatement.GrossProfit.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.NetIncome)) { sbQuery.Append(incomeStatement.NetIncome.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.SGA)) { sbQuery.Append(incomeStatement.SGA.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.NetIncomeApplicableToCommonShares)) { sbQuery.Append(incomeStatement.NetIncomeApplicableToCommonShares.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.EBIT)) { sbQuery.Append(incomeStatement.EBIT.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.OperatingExpenses)) { sbQuery.Append(incomeStatement.OperatingExpenses.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.ResearchAndDevelopment)) { sbQuery.Append(incomeStatement.ResearchAndDevelopment.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
+                    if (!Double.IsNaN(incomeStatement.InterestExpense)) { sbQuery.Append(incomeStatement.InterestExpense.ToString(CultureInfo.InvariantCulture)).Append(","); } else { sbQuery.Append("null").Append(","); }
 
                     // Period is stored as 0 for Annual and 1 otherwise, matching the filters used
                     // by the read methods.
