@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using MySql.Data.MySqlClient;
 using MarketData.MarketDataModel;
@@ -66,10 +67,8 @@ namespace MarketData.DataAccess
 		{
 			LexicalCollection lexicalCollection = new LexicalCollection();
 			lexicalCollection.Add(lexicalElement);
-			// The result of the collection insert is ignored, so this always returns true even
-			// when the insert failed and was logged.
-			LexicalDA.InsertLexicalCollection(lexicalCollection);
-			return true;
+			// The result of the collection insert is returned, so a failed insert yields false.
+			return LexicalDA.InsertLexicalCollection(lexicalCollection);
 		}
 
 
@@ -94,15 +93,16 @@ namespace MarketData.DataAccess
 				// current time
 				DateTime dateTime = DateTime.Now;
 				DateTime sqlTime = dateTime;
-				// Each element is checked on its own connection outside this transaction, so a
-				// duplicate (word, sentiment) pair later in the same collection is inserted twice;
-				// uncommitted rows here are not visible to that check.
+				HashSet<Tuple<string, string>> insertedElements = new HashSet<Tuple<string, string>>();
+				// Each element is checked on its own connection outside this transaction, so it
+				// does not see uncommitted rows here; elements already inserted in this loop are
+				// tracked locally and skipped.
 				foreach (LexicalElement le in lexicalCollection)
 				{
 					sb = new StringBuilder();
 					// A pair already present is skipped silently and its part of speech is left
 					// unchanged; use UpdateLexicalElements to change it.
-					if (LexicalDA.ContainsLexicalElement(le) == true)
+					if (!insertedElements.Add(Tuple.Create(le.Word, le.Sentiment)) || LexicalDA.ContainsLexicalElement(le) == true)
 					{
 						// already there 
 					}
