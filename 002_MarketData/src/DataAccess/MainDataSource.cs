@@ -85,8 +85,8 @@ namespace MarketData.DataAccess
 
         /// <summary>
         /// Parses "Database=x;Datasource=y;..." into a dictionary. A trailing semicolon, an entry
-        /// without "=", or a repeated name throws. An "=" inside a value cuts the value at that
-        /// character. A missing setting makes the Split call throw.
+        /// without "=", or a repeated name throws. An "=" inside a value is kept as part of the
+        /// value. A missing setting makes the Split call throw.
         /// </summary>
         private static Dictionary<string, string> CreateConfigurationSettings(string configurationKey)
         {
@@ -95,7 +95,7 @@ namespace MarketData.DataAccess
             Dictionary<string, string> configurationSettings = new Dictionary<string, string>();
             foreach (string keyValuePair in keyValuePairs)
             {
-                string[] pair = keyValuePair.Split('=');
+                string[] pair = keyValuePair.Split(new char[] { '=' }, 2);
                 configurationSettings.Add(pair[0], pair[1]);
             }
             return configurationSettings;
