@@ -3,6 +3,7 @@ using MarketData.Utils;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace MarketData.DataAccess
@@ -392,16 +393,16 @@ namespace MarketData.DataAccess
             try
             {
                 StringBuilder strSql = new StringBuilder();
-                conn = SqlUtils.CreateMySqlConnection(MainDataSource.Instance.LocateDataSource("market_data"));
+                conn = sqlTransaction.Connection;
 
                 // The row key is symbol, expiration date, strike and type. Those are the same four
                 // values AddOption inserts, so this delete targets exactly the row about to be
                 // replaced.
                 strSql.Append("delete from options where symbol=").Append(SqlUtils.AddQuotes(option.Symbol));
                 strSql.Append(" and expiration_date=").Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(option.Expiration)));
-                // The strike is formatted with the same FormatNumber call used by the insert, so
-                // the equality test compares against the value that was written.
-                strSql.Append(" and strike=").Append(Utility.FormatNumber(option.Strike, 2, false));
+                // The strike is formatted the same way as the insert (two decimals, invariant
+                // culture), so the equality test compares against the value that was written.
+                strSql.Append(" and strike=").Append(option.Strike.ToString("0.00", CultureInfo.InvariantCulture));
                 strSql.Append(" and option_type=").Append(SqlUtils.AddQuotes(option.Type.Equals(OptionTypeEnum.CallOption) ? "C" : "P"));
 
                 sql = strSql.ToString();
@@ -424,7 +425,7 @@ namespace MarketData.DataAccess
             finally
             {
                 if (cmd != null) { cmd.Dispose(); cmd = null; }
-                if (conn != null) { conn.Close(); conn = null; }
+                conn = null;
             }
         }
 
@@ -476,17 +477,17 @@ namespace MarketData.DataAccess
                 strSql.Append(SqlUtils.AddQuotes(option.Symbol)).Append(",");
                 strSql.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(option.Expiration))).Append(",");
                 strSql.Append(SqlUtils.AddQuotes(option.Type.Equals(OptionTypeEnum.CallOption) ? "C" : "P")).Append(",");
-                // A NaN strike is stored as SQL null. The value is rounded to two decimals by
-                // FormatNumber.
-                if (!Double.IsNaN(option.Strike)) strSql.Append(Utility.FormatNumber(option.Strike, 2, false)).Append(","); else strSql.Append("null").Append(",");
+                // A NaN strike is stored as SQL null. The value is rounded to two decimals in the
+                // invariant culture.
+                if (!Double.IsNaN(option.Strike)) strSql.Append(option.Strike.ToString("0.00", CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
                 // NaN fields become SQL null, which the read methods turn back into NaN. Last and
                 // Change are written here, but no read method selects them.
-                if (!Double.IsNaN(option.Last)) strSql.Append(option.Last).Append(","); else strSql.Append("null").Append(",");
-                if (!Double.IsNaN(option.Change)) strSql.Append(option.Change).Append(","); else strSql.Append("null").Append(",");
-                if (!Double.IsNaN(option.Bid)) strSql.Append(option.Bid).Append(","); else strSql.Append("null").Append(",");
-                if (!Double.IsNaN(option.Ask)) strSql.Append(option.Ask).Append(","); else strSql.Append("null").Append(",");
+                if (!Double.IsNaN(option.Last)) strSql.Append(option.Last.ToString(CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
+                if (!Double.IsNaN(option.Change)) strSql.Append(option.Change.ToString(CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
+                if (!Double.IsNaN(option.Bid)) strSql.Append(option.Bid.ToString(CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
+                if (!Double.IsNaN(option.Ask)) strSql.Append(option.Ask.ToString(CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
                 if (!Double.IsNaN(option.Volume)) strSql.Append(option.Volume).Append(","); else strSql.Append("null").Append(",");
-                if (!Double.IsNaN(option.OpenInterest)) strSql.Append(option.OpenInterest).Append(","); else strSql.Append("null").Append(",");
+                if (!Double.IsNaN(option.OpenInterest)) strSql.Append(option.OpenInterest.ToString(CultureInfo.InvariantCulture)).Append(","); else strSql.Append("null").Append(",");
                 // Modified is written through the same date formatter used for the expiration.
                 strSql.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(now)));
                 strSql.Append(")");
