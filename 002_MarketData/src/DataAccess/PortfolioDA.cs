@@ -4,6 +4,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -80,7 +81,7 @@ namespace MarketData.DataAccess
                     else if (columnName == "shares")
                         stopLimit.Shares = mySqlDataReader.GetDouble(i);
                     else if (columnName == "stop_type")
-                        stopLimit.StopType = mySqlDataReader.GetString(i);
+                        stopLimit.StopType = mySqlDataReader.IsDBNull(i) ? null : mySqlDataReader.GetString(i);
                     // This is a separate if rather than an else-if. That has the same effect
                     // because column names are unique.
                     if (columnName == "active")
@@ -153,8 +154,8 @@ namespace MarketData.DataAccess
                 StringBuilder sb = new StringBuilder();
                 sb.Append("insert into stoplimits(symbol,stop_limit,shares,stop_type,active)values(");
                 sb.Append("@symbol").Append(",");
-                sb.Append(stopLimit.StopPrice).Append(",");
-                sb.Append(stopLimit.Shares).Append(",");
+                sb.Append(stopLimit.StopPrice.ToString(CultureInfo.InvariantCulture)).Append(",");
+                sb.Append(stopLimit.Shares.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                 // A null StopType is written as SQL null, and its parameter is added only when the
                 // placeholder is present. The text and the parameter list must stay in step.
@@ -225,8 +226,8 @@ namespace MarketData.DataAccess
                 // that order if the column list changes.
                 if (stopLimit.StopType != null)
                     sb.Append("stop_type=@stop_type, ");
-                sb.Append("stop_limit=").Append(stopLimit.StopPrice).Append(", ");
-                sb.Append("shares=").Append(stopLimit.Shares).Append(", ");
+                sb.Append("stop_limit=").Append(stopLimit.StopPrice.ToString(CultureInfo.InvariantCulture)).Append(", ");
+                sb.Append("shares=").Append(stopLimit.Shares.ToString(CultureInfo.InvariantCulture)).Append(", ");
                 sb.Append("active=").Append(stopLimit.Active).Append("");
                 sb.Append(" where symbol=@symbol");
 
@@ -411,12 +412,12 @@ namespace MarketData.DataAccess
                 sb.Append("set ");
                 sb.Append("symbol=@symbol, ");
                 sb.Append("trade_date=").Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(trade.TradeDate))).Append(", ");
-                sb.Append("shares=").Append(trade.Shares).Append(", ");
-                sb.Append("price=").Append(trade.Price).Append(", ");
+                sb.Append("shares=").Append(trade.Shares.ToString(CultureInfo.InvariantCulture)).Append(", ");
+                sb.Append("price=").Append(trade.Price.ToString(CultureInfo.InvariantCulture)).Append(", ");
                 sb.Append("buysell=@buysell, ");
                 sb.Append("account=@account, ");
                 sb.Append("status=@status, ");
-                sb.Append("commission=").Append(trade.Commission);
+                sb.Append("commission=").Append(trade.Commission.ToString(CultureInfo.InvariantCulture));
 
                 // Utility.Epoch marks a trade with no sell date. This matches how the read methods
                 // map a null date_sold.
@@ -426,7 +427,7 @@ namespace MarketData.DataAccess
                 // NaN marks a trade with no sell price, matching the read methods. Infinity is
                 // excluded as well, since neither value can be written as a SQL number.
                 if (!Double.IsNaN(trade.SellPrice) && !Double.IsInfinity(trade.SellPrice))
-                    sb.Append(", sell_price=").Append(trade.SellPrice).Append(" ");
+                    sb.Append(", sell_price=").Append(trade.SellPrice.ToString(CultureInfo.InvariantCulture)).Append(" ");
 
                 sb.Append(" where trade_id=").Append(trade.TradeId);
 
@@ -488,14 +489,14 @@ namespace MarketData.DataAccess
                 sb.Append("insert into trades(symbol,trade_date,shares,price,buysell,account,status,commission,date_sold,sell_price)values(");
                 sb.Append("@symbol").Append(",");
                 sb.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(trade.TradeDate))).Append(",");
-                sb.Append(trade.Shares).Append(",");
-                sb.Append(trade.Price).Append(",");
+                sb.Append(trade.Shares.ToString(CultureInfo.InvariantCulture)).Append(",");
+                sb.Append(trade.Price.ToString(CultureInfo.InvariantCulture)).Append(",");
                 sb.Append("@buysell").Append(",");
                 sb.Append("@account").Append(",");
                 sb.Append("@status").Append(",");
                 // Commission is the only number written inside quotes here. The database converts
                 // the quoted text back to a number.
-                sb.Append("'" + trade.Commission + "'").Append(",");
+                sb.Append("'" + trade.Commission.ToString(CultureInfo.InvariantCulture) + "'").Append(",");
 
                 // Unsold trades store SQL null in date_sold and sell_price, using the same epoch
                 // and NaN markers as UpdateTrade and the readers.
@@ -505,7 +506,7 @@ namespace MarketData.DataAccess
                     sb.Append("null").Append(",");
 
                 if (!Double.IsNaN(trade.SellPrice) && !Double.IsInfinity(trade.SellPrice))
-                    sb.Append(trade.SellPrice);
+                    sb.Append(trade.SellPrice.ToString(CultureInfo.InvariantCulture));
                 else
                     sb.Append("null");
 
