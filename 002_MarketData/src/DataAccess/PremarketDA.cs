@@ -4,6 +4,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -57,13 +58,13 @@ namespace MarketData.DataAccess
                     if (Double.NaN.Equals(e.ChangeValue))
                         sb.Append("null").Append(",");
                     else
-                        sb.Append(e.ChangeValue).Append(",");
+                        sb.Append(e.ChangeValue.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                     // The percent field follows the same NaN-to-null rule as the point change.
                     if (Double.NaN.Equals(e.ChangePercent))
                         sb.Append("null").Append(",");
                     else
-                        sb.Append(e.ChangePercent).Append(",");
+                        sb.Append(e.ChangePercent.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                     sb.Append("'").Append(SqlUtils.ToSqlDateTimeTT(e.Timestamp,false)).Append("'");
                     sb.Append(")");
