@@ -6,6 +6,7 @@ using MarketData.MarketDataModel;
 using MarketData.Utils;
 using MySql.Data.MySqlClient;
 using System.Text;
+using System.Globalization;
 
 namespace MarketData.DataAccess
 {
@@ -1389,8 +1390,14 @@ namespace MarketData.DataAccess
                     else
                         price.Close = Double.NaN;
 
-                    price.Volume = sqlReader.GetInt64(6);
-                    price.AdjClose = sqlReader.GetDouble(7);
+                    if (!sqlReader.IsDBNull(6))
+                        price.Volume = sqlReader.GetInt64(6);
+                    else
+                        price.Volume = 0;
+                    if (!sqlReader.IsDBNull(7))
+                        price.AdjClose = sqlReader.GetDouble(7);
+                    else
+                        price.AdjClose = Double.NaN;
                     if (!sqlReader.IsDBNull(8))
                         price.Source = (Price.PriceSource)Utility.CharToNum(sqlReader.GetChar(8));
                     else
@@ -1571,8 +1578,14 @@ namespace MarketData.DataAccess
                     else
                         price.Close = Double.NaN;
 
-                    price.Volume = sqlReader.GetInt64(6);
-                    price.AdjClose = sqlReader.GetDouble(7);
+                    if (!sqlReader.IsDBNull(6))
+                        price.Volume = sqlReader.GetInt64(6);
+                    else
+                        price.Volume = 0;
+                    if (!sqlReader.IsDBNull(7))
+                        price.AdjClose = sqlReader.GetDouble(7);
+                    else
+                        price.AdjClose = Double.NaN;
                     if (!sqlReader.IsDBNull(8))
                         price.Source = (Price.PriceSource)Utility.CharToNum(sqlReader.GetChar(8));
                     else
@@ -1890,9 +1903,15 @@ namespace MarketData.DataAccess
                     else
                         price.Close = sqlReader.GetDouble(5);
 
-                    price.Volume = sqlReader.GetInt64(6);
+                    if (!sqlReader.IsDBNull(6))
+                        price.Volume = sqlReader.GetInt64(6);
+                    else
+                        price.Volume = 0;
 
-                    price.AdjClose = sqlReader.GetDouble(7);
+                    if (!sqlReader.IsDBNull(7))
+                        price.AdjClose = sqlReader.GetDouble(7);
+                    else
+                        price.AdjClose = Double.NaN;
                     if (!sqlReader.IsDBNull(8))
                         price.Source = (Price.PriceSource)Utility.CharToNum(sqlReader.GetChar(8));
                     else
@@ -2006,10 +2025,8 @@ namespace MarketData.DataAccess
             /// Delete existing prices.
             Prices prices = new Prices();
             prices.Add(price);
-            // The row for this symbol and date is deleted first on its own connection, outside any
-            // transaction. InsertPrices then deletes it again inside its own transaction before
-            // inserting, so a failed insert leaves the date with no row.
-            DeletePrice(price.Symbol, price.Date);
+            // InsertPrices deletes the row for this symbol and date inside its own transaction
+            // before inserting, so a failed insert leaves the stored row in place.
 
             return InsertPrices(prices);
         }
@@ -2037,7 +2054,8 @@ namespace MarketData.DataAccess
                 sqlTransaction = sqlConnection.BeginTransaction(IsolationLevel.ReadCommitted, "");
 
                 /// Delete the existing prices
-                DeletePrices(prices, sqlConnection, sqlTransaction);
+                if (!DeletePrices(prices, sqlConnection, sqlTransaction))
+                    return false;
 
                 /// Build the query
                 for (int i = 0; i < prices.Count; i++)
@@ -2064,24 +2082,29 @@ namespace MarketData.DataAccess
                         if (Double.NaN.Equals(price.Open))
                             sqlQueryBld.Append("null").Append(",");
                         else
-                            sqlQueryBld.Append(price.Open).Append(",");
+                            sqlQueryBld.Append(price.Open.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                         if (Double.NaN.Equals(price.High))
                             sqlQueryBld.Append("null").Append(",");
                         else
-                            sqlQueryBld.Append(price.High).Append(",");
+                            sqlQueryBld.Append(price.High.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                         if (Double.NaN.Equals(price.Low))
                             sqlQueryBld.Append("null").Append(",");
                         else
-                            sqlQueryBld.Append(price.Low).Append(",");
+                            sqlQueryBld.Append(price.Low.ToString(CultureInfo.InvariantCulture)).Append(",");
 
-                        // Close, volume and adjusted close are appended without a NaN check, and
-                        // the number is written into the SQL text as it formats, not as a
-                        // parameter.
-                        sqlQueryBld.Append(price.Close).Append(",");
+                        // Volume is appended without a NaN check, and the numbers are written
+                        // into the SQL text in invariant format, not as parameters.
+                        if (Double.NaN.Equals(price.Close))
+                            sqlQueryBld.Append("null").Append(",");
+                        else
+                            sqlQueryBld.Append(price.Close.ToString(CultureInfo.InvariantCulture)).Append(",");
                         sqlQueryBld.Append(price.Volume).Append(",");
-                        sqlQueryBld.Append(price.AdjClose).Append(",");
+                        if (Double.NaN.Equals(price.AdjClose))
+                            sqlQueryBld.Append("null").Append(",");
+                        else
+                            sqlQueryBld.Append(price.AdjClose.ToString(CultureInfo.InvariantCulture)).Append(",");
                         // The source is stored as the enum's integer value. The readers turn the
                         // stored character back into the enum through Utility.CharToNum.
                         sqlQueryBld.Append((int)price.Source);
@@ -2256,11 +2279,11 @@ namespace MarketData.DataAccess
         /// <returns>bool</returns>
         private static bool DeletePrices(Prices prices, MySqlConnection sqlConnection, MySqlTransaction sqlTransaction)
         {
-            // The result of each single delete is not checked, so the loop runs over every price
-            // even after one fails.
+            // The loop stops at the first failed delete, whose transaction is already rolled back.
             for (int i = 0; i < prices.Count; i++)
             {
-                DeletePrice(prices[i], sqlConnection, sqlTransaction);
+                if (!DeletePrice(prices[i], sqlConnection, sqlTransaction))
+                    return false;
             }
 
             return true;
