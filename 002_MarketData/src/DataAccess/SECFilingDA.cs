@@ -326,7 +326,7 @@ namespace MarketData.DataAccess
                 sql = strBuilder.ToString();
                 // Binding the caller's transaction makes the delete part of the batch, so it rolls
                 // back together with the following insert.
-                mySqlCommand = new MySqlCommand(sql, mySqlConnection, sqlTransaction);
+                mySqlCommand = new MySqlCommand(sql, sqlTransaction != null ? sqlTransaction.Connection : mySqlConnection, sqlTransaction);
                 mySqlCommand.Parameters.AddWithValue("?symbol", secFiling.Symbol);
                 mySqlCommand.Parameters.AddWithValue("?filing_date", Utility.DateTimeToStringYYYYHMMHDD(secFiling.FilingDate));
                 mySqlCommand.Parameters.AddWithValue("?sec_accession_number", secFiling.SECAccessionNumber);
@@ -398,12 +398,13 @@ namespace MarketData.DataAccess
                     // HaveSECFiling opens its own connection outside this transaction, so it sees
                     // only committed rows; a filing deleted or inserted earlier in this loop is
                     // not visible to it.
-                    if (HaveSECFiling(secFiling))
-                        DeleteSECFiling(secFiling, sqlTransaction);
+                    if (HaveSECFiling(secFiling) && !DeleteSECFiling(secFiling, sqlTransaction))
+                        return false;
 
-                    // A false return from InsertSECFiling is not checked, so the loop goes on and
-                    // the transaction still commits whatever rows did succeed.
-                    InsertSECFiling(secFiling, mySqlConnection, sqlTransaction);
+                    // A false return from InsertSECFiling ends the batch uncommitted, so it rolls
+                    // back when the transaction is disposed.
+                    if (!InsertSECFiling(secFiling, mySqlConnection, sqlTransaction))
+                        return false;
                 }
 
                 sqlTransaction.Commit();
@@ -465,7 +466,8 @@ namespace MarketData.DataAccess
                         continue;
                     }
 
-                    InsertSECFiling(secFiling, mySqlConnection, sqlTransaction);
+                    if (!InsertSECFiling(secFiling, mySqlConnection, sqlTransaction))
+                        return false;
                 }
 
                 sqlTransaction.Commit();
