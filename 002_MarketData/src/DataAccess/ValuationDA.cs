@@ -4,7 +4,9 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Text;
+using System.Threading;
 
 namespace MarketData.DataAccess
 {
@@ -313,9 +315,11 @@ namespace MarketData.DataAccess
             // One timestamp is taken before the loop, so every row of the batch carries the same
             // modified value.
             DateTime modified = DateTime.Now;
+            CultureInfo previousCulture = Thread.CurrentThread.CurrentCulture;
 
             try
             {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 sqlConnection = SqlUtils.CreateMySqlConnection(MainDataSource.Instance.LocateDataSource("market_data"));
                 // ReadCommitted keeps other readers from seeing the delete or the half-inserted
                 // batch until Commit.
@@ -324,7 +328,7 @@ namespace MarketData.DataAccess
                 // The delete must come before the inserts and inside the same transaction.
                 // Otherwise the old rows for the date stay alongside the new ones, or readers see
                 // an empty day in between.
-                ValuationDA.RemoveValuation(valuations.ValuationDate, sqlTransaction);
+                if (!ValuationDA.RemoveValuation(valuations.ValuationDate, sqlTransaction)) return false;
 
                 // An empty collection still runs the delete, so committing an empty Valuations
                 // clears that date.
@@ -485,6 +489,7 @@ namespace MarketData.DataAccess
                     // committed.
                     sqlTransaction.Dispose();
                 }
+                Thread.CurrentThread.CurrentCulture = previousCulture;
                 if (sqlConnection != null)
                 {
                     sqlConnection.Close();
@@ -552,13 +557,12 @@ namespace MarketData.DataAccess
             try
             {
                 StringBuilder stringBuilder = new StringBuilder();
-                sqlConnection = SqlUtils.CreateMySqlConnection(MainDataSource.Instance.LocateDataSource("market_data"));
                 stringBuilder.Append("delete from valuations where valuation_date=");
                 stringBuilder.Append(SqlUtils.AddQuotes(Utility.DateTimeToStringYYYYHMMHDD(valuationDate)));
                 sql = stringBuilder.ToString();
                 // The command is bound to the passed-in transaction, so the delete only becomes
                 // permanent when that transaction commits.
-                sqlCommand = new MySqlCommand(sql, sqlConnection, sqlTransaction);
+                sqlCommand = new MySqlCommand(sql, sqlTransaction.Connection, sqlTransaction);
                 sqlCommand.CommandTimeout = SqlUtils.COMMAND_TIMEOUT;
                 sqlCommand.ExecuteNonQuery();
                 // True only means the statement ran. Zero deleted rows, meaning no snapshot
