@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 
 using MySql.Data.MySqlClient;
@@ -21,6 +22,11 @@ namespace MarketData.DataAccess
         ///
         private YieldCurveDA()                                 
         {
+        }
+
+        private static double GetDoubleOrNaN(MySqlDataReader reader, int index)
+        {
+            return reader.IsDBNull(index) ? Double.NaN : reader.GetDouble(index);
         }
 
         /// <summary>
@@ -121,57 +127,57 @@ namespace MarketData.DataAccess
                     // A NaN tenor is written as SQL null, so a missing point is stored as absent
                     // rather than as a number.
                     if(!Double.IsNaN(yieldCurveData.Mo1))
-                        builder.Append(yieldCurveData.Mo1).Append(",");
+                        builder.Append(yieldCurveData.Mo1.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Mo3))
-                        builder.Append(yieldCurveData.Mo3).Append(",");
+                        builder.Append(yieldCurveData.Mo3.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Mo6))
-                        builder.Append(yieldCurveData.Mo6).Append(",");
+                        builder.Append(yieldCurveData.Mo6.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr1))
-                        builder.Append(yieldCurveData.Yr1).Append(",");
+                        builder.Append(yieldCurveData.Yr1.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr2))
-                        builder.Append(yieldCurveData.Yr2).Append(",");
+                        builder.Append(yieldCurveData.Yr2.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr3))
-                        builder.Append(yieldCurveData.Yr3).Append(",");
+                        builder.Append(yieldCurveData.Yr3.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr5))
-                        builder.Append(yieldCurveData.Yr5).Append(",");
+                        builder.Append(yieldCurveData.Yr5.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr7))
-                        builder.Append(yieldCurveData.Yr7).Append(",");
+                        builder.Append(yieldCurveData.Yr7.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr10))
-                        builder.Append(yieldCurveData.Yr10).Append(",");
+                        builder.Append(yieldCurveData.Yr10.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr20))
-                        builder.Append(yieldCurveData.Yr20).Append(",");
+                        builder.Append(yieldCurveData.Yr20.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
                     if (!Double.IsNaN(yieldCurveData.Yr30))
-                        builder.Append(yieldCurveData.Yr30).Append(",");
+                        builder.Append(yieldCurveData.Yr30.ToString(CultureInfo.InvariantCulture)).Append(",");
                     else
                         builder.Append("null").Append(",");
 
@@ -278,17 +284,17 @@ namespace MarketData.DataAccess
                     YieldCurveData tmp = new YieldCurveData();
 
                     tmp.Date = reader.GetDateTime(0);
-                    tmp.Mo1 = reader.GetDouble(1);
-                    tmp.Mo3 = reader.GetDouble(2);
-                    tmp.Mo6 = reader.GetDouble(3);
-                    tmp.Yr1 = reader.GetDouble(4);
-                    tmp.Yr2 = reader.GetDouble(5);
-                    tmp.Yr3 = reader.GetDouble(6);
-                    tmp.Yr5 = reader.GetDouble(7);
-                    tmp.Yr7 = reader.GetDouble(8);
-                    tmp.Yr10 = reader.GetDouble(9);
-                    tmp.Yr20 = reader.GetDouble(10);
-                    tmp.Yr30 = reader.GetDouble(11);
+                    tmp.Mo1 = GetDoubleOrNaN(reader, 1);
+                    tmp.Mo3 = GetDoubleOrNaN(reader, 2);
+                    tmp.Mo6 = GetDoubleOrNaN(reader, 3);
+                    tmp.Yr1 = GetDoubleOrNaN(reader, 4);
+                    tmp.Yr2 = GetDoubleOrNaN(reader, 5);
+                    tmp.Yr3 = GetDoubleOrNaN(reader, 6);
+                    tmp.Yr5 = GetDoubleOrNaN(reader, 7);
+                    tmp.Yr7 = GetDoubleOrNaN(reader, 8);
+                    tmp.Yr10 = GetDoubleOrNaN(reader, 9);
+                    tmp.Yr20 = GetDoubleOrNaN(reader, 10);
+                    tmp.Yr30 = GetDoubleOrNaN(reader, 11);
 
                     ret.Add(tmp);
                 }
@@ -366,27 +372,27 @@ namespace MarketData.DataAccess
                 
                 ret.Date = reader.GetDateTime(0);
                 
-                ret.Mo1 = reader.GetDouble(1);
+                ret.Mo1 = GetDoubleOrNaN(reader, 1);
                 
-                ret.Mo3 = reader.GetDouble(2);
+                ret.Mo3 = GetDoubleOrNaN(reader, 2);
                 
-                ret.Mo6 = reader.GetDouble(3);
+                ret.Mo6 = GetDoubleOrNaN(reader, 3);
                 
-                ret.Yr1 = reader.GetDouble(4);
+                ret.Yr1 = GetDoubleOrNaN(reader, 4);
                 
-                ret.Yr2 = reader.GetDouble(5);
+                ret.Yr2 = GetDoubleOrNaN(reader, 5);
                 
-                ret.Yr3 = reader.GetDouble(6);
+                ret.Yr3 = GetDoubleOrNaN(reader, 6);
                 
-                ret.Yr5 = reader.GetDouble(7);
+                ret.Yr5 = GetDoubleOrNaN(reader, 7);
                 
-                ret.Yr7 = reader.GetDouble(8);
+                ret.Yr7 = GetDoubleOrNaN(reader, 8);
                 
-                ret.Yr10 = reader.GetDouble(9);
+                ret.Yr10 = GetDoubleOrNaN(reader, 9);
                 
-                ret.Yr20 = reader.GetDouble(10);
+                ret.Yr20 = GetDoubleOrNaN(reader, 10);
                 
-                ret.Yr30 = reader.GetDouble(11);
+                ret.Yr30 = GetDoubleOrNaN(reader, 11);
 
                 return ret;
             }
@@ -456,17 +462,17 @@ namespace MarketData.DataAccess
                     YieldCurveData tmp = new YieldCurveData();
 
                     tmp.Date = reader.GetDateTime(0);
-                    tmp.Mo1 = reader.GetDouble(1);
-                    tmp.Mo3 = reader.GetDouble(2);
-                    tmp.Mo6 = reader.GetDouble(3);
-                    tmp.Yr1 = reader.GetDouble(4);
-                    tmp.Yr2 = reader.GetDouble(5);
-                    tmp.Yr3 = reader.GetDouble(6);
-                    tmp.Yr5 = reader.GetDouble(7);
-                    tmp.Yr7 = reader.GetDouble(8);
-                    tmp.Yr10 = reader.GetDouble(9);
-                    tmp.Yr20 = reader.GetDouble(10);
-                    tmp.Yr30 = reader.GetDouble(11);
+                    tmp.Mo1 = GetDoubleOrNaN(reader, 1);
+                    tmp.Mo3 = GetDoubleOrNaN(reader, 2);
+                    tmp.Mo6 = GetDoubleOrNaN(reader, 3);
+                    tmp.Yr1 = GetDoubleOrNaN(reader, 4);
+                    tmp.Yr2 = GetDoubleOrNaN(reader, 5);
+                    tmp.Yr3 = GetDoubleOrNaN(reader, 6);
+                    tmp.Yr5 = GetDoubleOrNaN(reader, 7);
+                    tmp.Yr7 = GetDoubleOrNaN(reader, 8);
+                    tmp.Yr10 = GetDoubleOrNaN(reader, 9);
+                    tmp.Yr20 = GetDoubleOrNaN(reader, 10);
+                    tmp.Yr30 = GetDoubleOrNaN(reader, 11);
 
                     ret.Add(tmp);
                 }
@@ -533,17 +539,17 @@ namespace MarketData.DataAccess
                     YieldCurveData tmp = new YieldCurveData();
 
                     tmp.Date = reader.GetDateTime(0);
-                    tmp.Mo1 = reader.GetDouble(1);
-                    tmp.Mo3 = reader.GetDouble(2);
-                    tmp.Mo6 = reader.GetDouble(3);
-                    tmp.Yr1 = reader.GetDouble(4);
-                    tmp.Yr2 = reader.GetDouble(5);
-                    tmp.Yr3 = reader.GetDouble(6);
-                    tmp.Yr5 = reader.GetDouble(7);
-                    tmp.Yr7 = reader.GetDouble(8);
-                    tmp.Yr10 = reader.GetDouble(9);
-                    tmp.Yr20 = reader.GetDouble(10);
-                    tmp.Yr30 = reader.GetDouble(11);
+                    tmp.Mo1 = GetDoubleOrNaN(reader, 1);
+                    tmp.Mo3 = GetDoubleOrNaN(reader, 2);
+                    tmp.Mo6 = GetDoubleOrNaN(reader, 3);
+                    tmp.Yr1 = GetDoubleOrNaN(reader, 4);
+                    tmp.Yr2 = GetDoubleOrNaN(reader, 5);
+                    tmp.Yr3 = GetDoubleOrNaN(reader, 6);
+                    tmp.Yr5 = GetDoubleOrNaN(reader, 7);
+                    tmp.Yr7 = GetDoubleOrNaN(reader, 8);
+                    tmp.Yr10 = GetDoubleOrNaN(reader, 9);
+                    tmp.Yr20 = GetDoubleOrNaN(reader, 10);
+                    tmp.Yr30 = GetDoubleOrNaN(reader, 11);
 
                     ret.Add(tmp);
                 }
