@@ -118,6 +118,8 @@ namespace MarketData.DividendRiskParity
 
           gainloss = lastgainloss + curgainloss;
         }
+        if (null == gainloss)
+          return null;
       }
 
       return gainloss;
