@@ -69,10 +69,9 @@ namespace MarketData.Generator.Momentum
 
                 foreach (Position position in positions)
                 {
-                    // This returns the index of the slot in the key list, not the slot key itself,
-                    // so callers must not use it with this[]. It returns -1 when no slot holds the
-                    // position.
-                    if (position == searchPosition) return keyIndex;
+                    // This returns the slot key itself, so callers may use it with this[]. It
+                    // returns -1 when no slot holds the position.
+                    if (position == searchPosition) return keyList[keyIndex];
                 }
             }
 
