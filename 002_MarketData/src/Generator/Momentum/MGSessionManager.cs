@@ -95,6 +95,7 @@ namespace MarketData.Generator.Momentum
             StreamReader sr        = null;
             try
             {
+                pathSessionFile = GetSessionFileName(pathSessionFile);
                 if (!SessionAvailable(pathSessionFile))
                     return null;
                 MGSessionParams sessionParams = new MGSessionParams();
