@@ -1031,7 +1031,7 @@ namespace MarketData.Generator.PELVOROMomentum
 					StopLimit stopLimit = hedgeManager.EvaluateStopPriceHedge (analysisDate, position, this.Configuration);
 					if (stopLimit != null) 
 					{
-						this.StopLimits.Add(stopLimit);
+						this.AddStopLimit(stopLimit);
 					}
 				}
 			}                        
