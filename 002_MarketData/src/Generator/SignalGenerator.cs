@@ -179,7 +179,7 @@ namespace MarketData.Generator
                             newSignal.Reason = "currStochastic.PKInRange(20, 50),prevStochastic.PKInRange(20,50)";
                         }
                     }
-                    else if (currStochastic.PKInRange(51, 79))
+                    else if (currStochastic.PK > 50 && currStochastic.PK < 80)
                     {
                         isCrossover = false;
                         if (prevStochastic != null && prevStochastic.PK < 51)
