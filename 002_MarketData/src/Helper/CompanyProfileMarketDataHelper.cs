@@ -81,8 +81,8 @@ namespace MarketData.Helper
                     MDTrace.WriteLine(LogLevel.DEBUG, "Load company profile, waiting for queued items to complete.");
                     WaitHandle[] waitHandles = doneEvents;
                     // Blocks until every item in the batch has signalled. The callback sets its
-                    // event only after LoadCompanyProfileEx returns, so an exception there leaves
-                    // the event unset and this wait never ends.
+                    // event once LoadCompanyProfileEx returns or throws, so the wait ends after
+                    // every item finishes.
                     WaitHandle.WaitAll(waitHandles);
 
                 } //while(true)
@@ -180,10 +180,20 @@ namespace MarketData.Helper
             CompanyProfileThreadHelper companyProfileThreadHelper = (CompanyProfileThreadHelper)companyProfileThreadHelperContext;
             MDTrace.WriteLine(LogLevel.DEBUG, $"Load profile, Thread {Thread.CurrentThread.ManagedThreadId} started for {companyProfileThreadHelper.CompanyProfile.Symbol}...");
 
-            LoadCompanyProfileEx(companyProfileThreadHelper.CompanyProfile);
+            try
+            {
+                LoadCompanyProfileEx(companyProfileThreadHelper.CompanyProfile);
 
-            MDTrace.WriteLine(LogLevel.DEBUG, $"Load profile, Thread {Thread.CurrentThread.ManagedThreadId} ended for {companyProfileThreadHelper.CompanyProfile.Symbol}");
-            companyProfileThreadHelper.ResetEvent.Set();
+                MDTrace.WriteLine(LogLevel.DEBUG, $"Load profile, Thread {Thread.CurrentThread.ManagedThreadId} ended for {companyProfileThreadHelper.CompanyProfile.Symbol}");
+            }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, $"Load profile, Thread {Thread.CurrentThread.ManagedThreadId} failed for {companyProfileThreadHelper.CompanyProfile.Symbol}: {exception.Message}");
+            }
+            finally
+            {
+                companyProfileThreadHelper.ResetEvent.Set();
+            }
 
         } // ThreadPoolCallback
 
