@@ -109,6 +109,10 @@ namespace MarketData.Helper
 				LoadEarningsAnnouncementsEx(earningsAnnouncementsThreadHelper.Symbol, earningsAnnouncementsThreadHelper.Modified);
 				MDTrace.WriteLine(LogLevel.DEBUG, string.Format("Load earnings announcements, Thread {0} ended for {1}", Thread.CurrentThread.ManagedThreadId, earningsAnnouncementsThreadHelper.Symbol));
 			}
+			catch (Exception exception)
+			{
+				MDTrace.WriteLine(string.Format("[UpdateEarningsAnnouncements] Exception for {0}: {1}", earningsAnnouncementsThreadHelper.Symbol, exception.ToString()));
+			}
 			finally
 			{
 				earningsAnnouncementsThreadHelper.ResetEvent.Set();
