@@ -116,6 +116,10 @@ namespace MarketData.Helper
 				LoadFinancialStatementsEx(threadHelper.Symbol, threadHelper.Modified);
 				MDTrace.WriteLine(LogLevel.DEBUG, string.Format("Load Financial Statements, Thread {0} ended for {1}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
 			}
+			catch (Exception exception)
+			{
+				MDTrace.WriteLine(LogLevel.DEBUG, string.Format("Load Financial Statements, Thread {0} failed for {1}: {2}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol, exception.ToString()));
+			}
 			finally
 			{
 				threadHelper.ResetEvent.Set();
