@@ -251,8 +251,9 @@ namespace MarketData.Helper
                         symbol, request));
                     return incomeStatements;
                 }
-                // Period columns are value2 through value(n+1), so statement j in the list pairs
-                // with column value(j+2) in every row below.
+                // Period columns are value2 through value(n+1). The column of each kept statement
+                // is recorded so statement j in the list pairs with column value(columns[j]) below.
+                List<int> columns = new List<int>();
                 for (int i = 2; i < (nstatements + 2); i++)
                 {
                     IncomeStatement istmt = new IncomeStatement();
@@ -270,6 +271,7 @@ namespace MarketData.Helper
                     istmt.Symbol = symbol.ToUpper();
                     istmt.Period = periodType;
                     incomeStatements.Add(istmt);
+                    columns.Add(i);
                 }
 
                 // If rows are absent, the dated statements are still returned, with all figures
@@ -295,7 +297,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].TotalRevenue = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -303,7 +305,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].CostOfRevenue = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -311,7 +313,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].GrossProfit = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -322,7 +324,7 @@ namespace MarketData.Helper
                         // determines the stored value.
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].OperatingExpenses = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -330,7 +332,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].ResearchAndDevelopment = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -338,7 +340,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].SGA = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -350,7 +352,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].OperatingExpenses = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -366,7 +368,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].EBIT = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -374,7 +376,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].InterestExpense = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -385,7 +387,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].IncomeTaxExpense = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -402,7 +404,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].NetIncome = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -410,7 +412,7 @@ namespace MarketData.Helper
                     {
                         for (int j = 0; j < incomeStatements.Count; j++)
                         {
-                            JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                            JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                             incomeStatements[j].NetIncomeApplicableToCommonShares = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         }
                     }
@@ -480,6 +482,7 @@ namespace MarketData.Helper
                         symbol, request));
                     return balanceSheets;
                 }
+                List<int> columns = new List<int>();
                 for (int i = 2; i < (nstatements + 2); i++)
                 {
                     BalanceSheet bsheet = new BalanceSheet();
@@ -490,6 +493,7 @@ namespace MarketData.Helper
                     bsheet.Symbol = symbol.ToUpper();
                     bsheet.Period = periodType;
                     balanceSheets.Add(bsheet);
+                    columns.Add(i);
                 }
                 jsonPath = financeObj.SelectToken("data.balanceSheetTable.rows");
                 if (jsonPath == null)
@@ -505,7 +509,7 @@ namespace MarketData.Helper
                     string fieldname = row.SelectToken("value1").ToString();
                     for (int j = 0; j < balanceSheets.Count; j++)
                     {
-                        JToken jtoken = row.SelectToken("value" + (j + 2).ToString());
+                        JToken jtoken = row.SelectToken("value" + columns[j].ToString());
                         double value = Utility.ParseCurrency(jtoken.ToString()) * conversion;
                         switch (fieldname)
                         {
