@@ -133,6 +133,10 @@ namespace MarketData.Helper
                 LoadHistoricalEx(threadHelper.Symbol);
                 MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Load Historical, Thread {0} ended for {1}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
             }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Load Historical, Thread {0} failed for {1}: {2}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol, exception.ToString()));
+            }
             finally
             {
                 // Set sits in finally so the waiting loop is released even when the load throws;
@@ -357,12 +361,22 @@ namespace MarketData.Helper
         public void ThreadPoolCallback(Object threadHelperContext)
         {
             var threadHelper = (ThreadHelper)threadHelperContext;
-            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} started for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
-            LoadInsiderTransactionsSymbolEx(threadHelper.Symbol);
-            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} ended for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
-            // Set is not in a finally block, so an exception in LoadInsiderTransactionsSymbolEx
-            // leaves this event unsignalled and the batch's WaitAll never returns.
-            threadHelper.ResetEvent.Set();
+            try
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} started for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
+                LoadInsiderTransactionsSymbolEx(threadHelper.Symbol);
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} ended for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
+            }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} failed for {1}: {2}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol, exception.ToString()));
+            }
+            finally
+            {
+                // Set is in a finally block, so an exception in LoadInsiderTransactionsSymbolEx
+                // still signals this event and the batch's WaitAll returns.
+                threadHelper.ResetEvent.Set();
+            }
         }
         public static void LoadInsiderTransactionsSymbolEx(string symbol)
         {
@@ -388,14 +402,24 @@ namespace MarketData.Helper
         public void ThreadPoolCallbackYearGreaterEqual(Object threadHelperContext)
         {
             var threadHelper = (InsiderTransactionThreadHelper)threadHelperContext;
-            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} started for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
-            LoadInsiderTransactionsYearGreaterEqualEx(threadHelper.Symbol, threadHelper.YearGreaterEqual);
-            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} ended for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
-            // The symbol is recorded as finished only after its load returns. If the load throws,
-            // nothing is recorded and the reset event is never set, so WaitAll for that batch does
-            // not return.
-            threadHelper.UpdateManager.Add(threadHelper.Symbol);
-            threadHelper.ResetEvent.Set();
+            try
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} started for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
+                LoadInsiderTransactionsYearGreaterEqualEx(threadHelper.Symbol, threadHelper.YearGreaterEqual);
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} ended for {1}...", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
+                // The symbol is recorded as finished only after its load returns. If the load throws,
+                // nothing is recorded, but the reset event is still set so WaitAll for that batch
+                // returns.
+                threadHelper.UpdateManager.Add(threadHelper.Symbol);
+            }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Insider Transactions Thread {0} failed for {1}: {2}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol, exception.ToString()));
+            }
+            finally
+            {
+                threadHelper.ResetEvent.Set();
+            }
         }
 
         public static void LoadInsiderTransactionsYearGreaterEqualEx(string symbol, int yearGreaterEqual)
