@@ -107,16 +107,25 @@ namespace MarketData.Helper
 
         #region ThreadpPool methods
         /// <summary>
-        /// Runs on a pool thread; Set is called last to free the slot, so an exception in the load
-        /// leaves the slot unsignaled and the caller waiting.
+        /// Runs on a pool thread; Set is called last to free the slot, even when the load throws.
         /// </summary>
         public void ThreadPoolCallback(Object optionsChainsThreadHelperContext)
         {
             ThreadHelper optionsChainsThreadHelper = (ThreadHelper)optionsChainsThreadHelperContext;
             MDTrace.WriteLine(LogLevel.DEBUG, $"Options Chains, Thread {Thread.CurrentThread.ManagedThreadId} started for {optionsChainsThreadHelper.Symbol}...");
-            LoadOptionsChainsSymbolEx(optionsChainsThreadHelper.Symbol);
-            MDTrace.WriteLine(LogLevel.DEBUG, $"Options Chains, Thread {Thread.CurrentThread.ManagedThreadId} ended for {optionsChainsThreadHelper.Symbol}");
-            optionsChainsThreadHelper.ResetEvent.Set();
+            try
+            {
+                LoadOptionsChainsSymbolEx(optionsChainsThreadHelper.Symbol);
+            }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, $"Options Chains, Thread {Thread.CurrentThread.ManagedThreadId} failed for {optionsChainsThreadHelper.Symbol}: {exception}");
+            }
+            finally
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, $"Options Chains, Thread {Thread.CurrentThread.ManagedThreadId} ended for {optionsChainsThreadHelper.Symbol}");
+                optionsChainsThreadHelper.ResetEvent.Set();
+            }
         }
         #endregion
 
