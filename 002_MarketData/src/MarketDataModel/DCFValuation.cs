@@ -219,6 +219,7 @@ namespace MarketData.MarketDataModel
                 StringBuilder retVal = new StringBuilder();
                 retVal.Append("SYMBOL,STATUS,WACC,MARKET_RETURN,COST_OF_EQUITY,COST_OF_DEBT,MARKET_VALUE_OF_EQUITY,MARKET_VALUE_OF_DEBT,TOTAL_CAPITAL_INVESTED,CORPORATE_TAX_RATE,BETA,RISK_FREE_RATE,INTEREST_EXPENSE,INTEREST_RATE,TOTAL_DEBT,OUTSTANDING_SHARES,FREE_CASHFLOW_GROWTH,PRESENT_VALUE,STOCK_PRICE_VALUATION,CURRENT_STOCK_PRICE,PRICING_DATE,");
                 retVal.Append("DEBT_LOAD,");
+                retVal.Append("ROIC,");
                 retVal.Append("ROIC_GROWTH,");
                 retVal.Append("EPS_GROWTH,");
                 retVal.Append("REVENUE_GROWTH,");
@@ -266,7 +267,7 @@ namespace MarketData.MarketDataModel
                 retVal.Append(",");  retVal.Append(",");
                 retVal.Append(",");  retVal.Append(",");
                 retVal.Append(",");  retVal.Append(",");
-                retVal.Append(",");
+                retVal.Append(",");  retVal.Append(",");
                 retVal.Append(Message);
             }
             else
