@@ -30,9 +30,9 @@ namespace MarketData.MarketDataModel
             double minValue = values.Min();
             for (int sample = 0; sample < samples.Length; sample++)
             {
-                // Each value is divided by (min - max). Samples keep their order, and the scale
+                // Each value is divided by (max - min). Samples keep their order, and the scale
                 // depends on the spread between the first and last value.
-                decays[sample] = values[sample] * (100 / (minValue - maxValue)) / 100;
+                decays[sample] = values[sample] * (100 / (maxValue - minValue)) / 100;
             }
 
             return;
