@@ -89,7 +89,7 @@ namespace MarketData.MarketDataModel
             return positions;
         }
         /// <summary>
-        /// Counts a trade as held on asof if it is open and was bought by then, or closed after
+        /// Counts a trade as held on asof if it was bought by then and is open or closed after
         /// asof. The symbol match is case-sensitive.
         /// </summary>
         public Position GetPosition(String symbol, DateTime asof) 
@@ -107,7 +107,7 @@ namespace MarketData.MarketDataModel
                 }
 
                 // A closed trade sold exactly on asof is not counted as held.
-                if (portfolioTrade.IsClosed && portfolioTrade.SellDate>asof)
+                if (portfolioTrade.IsClosed && portfolioTrade.TradeDate<=asof && portfolioTrade.SellDate>asof)
                     openTrades.Add(portfolioTrade);
             }
 
