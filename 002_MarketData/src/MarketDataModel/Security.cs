@@ -41,9 +41,11 @@ namespace MarketData.MarketDataModel
                     }
                     sb.Append(ch);
                 }
-                // Skips the comma. A line with no comma leaves i at Length + 1, and the read below
-                // throws, as it does for a line ending right after the comma.
+                // Skips the comma. A line with no comma leaves i at Length + 1; such a line, like one
+                // ending right after the comma, is skipped.
                 i++;
+                if (i >= line.Length)
+                    continue;
                 strSymbol = sb.ToString();
                 sb = new StringBuilder();
 
