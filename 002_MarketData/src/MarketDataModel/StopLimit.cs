@@ -119,7 +119,7 @@ namespace MarketData.MarketDataModel
 
         /// <summary>
         /// The keys must match the names written by ToNVPCollection, and a missing key throws.
-        /// Active is not read back, so it stays 0 after a round trip.
+        /// Active is read back along with the other fields.
         /// </summary>
         public static StopLimit FromNVPCollection(NVPCollection nvpCollection)
         {
@@ -129,6 +129,7 @@ namespace MarketData.MarketDataModel
             stopLimit.StopPrice = nvpDictionary["StopPrice"].Get<double>();
             stopLimit.Shares = nvpDictionary["Shares"].Get<double>();
             stopLimit.StopType = nvpDictionary["StopType"].Get<String>();
+            stopLimit.Active = nvpDictionary["Active"].Get<int>();
             stopLimit.EffectiveDate = nvpDictionary["EffectiveDate"].Get<DateTime>();
             return stopLimit;
         }
