@@ -64,10 +64,10 @@ namespace MarketData.Numerical
                 // end, so destinations in one segment share them.
                 if ((1 == direction && column > endColumn) || (-1 == direction && column < endColumn))
                 {
-                    // Scans for the first source column not below the target. For falling sources
-                    // this check stops at index 0.
-                    for (index = 0; index < sourceCount && column > sourcePairs[index].Column; index++) ;
-                    if (column < sourcePairs[index].Column)
+                    // Scans for the first source column not before the target in the curve's
+                    // direction, so rising and falling sources both find their segment.
+                    for (index = 0; index < sourceCount && direction * column > direction * sourcePairs[index].Column; index++) ;
+                    if (direction * column < direction * sourcePairs[index].Column)
                         --index;
                     // Clamps to a real segment, so a target equal to the last column uses the last
                     // segment.
