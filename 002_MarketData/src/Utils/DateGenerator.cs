@@ -149,7 +149,7 @@ namespace MarketData.Utils
         days--;
       }
 
-      dateCollection = GenerateHistoricalDates(asOf, days);
+      dateCollection = GenerateHistoricalDates(asOf, days * 2);
 
       for (int i = 0; i < dateCollection.Count; i++)
       {
