@@ -39,7 +39,7 @@ namespace MarketData.Utils
 
         public NVPCollection(string nvpCollectionString)
         {
-            if (nvpCollectionString == null)
+            if (string.IsNullOrEmpty(nvpCollectionString))
                 return;
 
             string[] nvpCollection = nvpCollectionString.Split('|');
