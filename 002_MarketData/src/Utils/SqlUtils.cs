@@ -317,9 +317,9 @@ namespace MarketData.Utils
         public static string Set(string name, DateTime date)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            // An Epoch date makes SqlDate return null, so the statement becomes "SET @x= COLLATE
-            // ..." with no value.
-            stringBuilder.Append("SET ").Append(name).Append("=").Append(SqlUtils.SqlDate(date, true)).Append(" ").Append(Collation()).Append(";");
+            // An Epoch date makes SqlDate return null, so the statement becomes "SET @x=NULL;".
+            string sqlDate = SqlUtils.SqlDate(date, true);
+            stringBuilder.Append("SET ").Append(name).Append("=").Append(sqlDate == null ? "NULL" : sqlDate + " " + Collation()).Append(";");
             return stringBuilder.ToString();
         }
 
