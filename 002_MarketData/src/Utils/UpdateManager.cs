@@ -35,6 +35,8 @@ namespace MarketData.Utils
                     if(File.Exists(strPathFileName) == true)
                         File.Delete(strPathFileName);
 
+                    File.Create(strPathFileName).Dispose();
+                    File.SetCreationTime(strPathFileName, DateTime.Now);
                     fileStream = new FileStream(strPathFileName, FileMode.Create);
                     streamWriter = new StreamWriter(fileStream);
 
