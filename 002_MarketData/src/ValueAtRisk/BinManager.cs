@@ -351,9 +351,9 @@ namespace MarketData.ValueAtRisk
             {
                 PortfolioHolding portfolioHolding = this[idx];
                 // Refetches dayCount+1 prices so that dayCount returns can be made.
-                // Prices[0].Close is used as the current price, and empty price data throws here.
+                // Prices[0].Close is used as the current price, and empty price data gives a market value of 0.
                 portfolioHolding.Prices = MarketData.DataAccess.PricingDA.GetPrices(portfolioHolding.Symbol, portfolioHolding.AsOf, dayCount + 1);
-                portfolioHolding.MarketValue = portfolioHolding.Prices[0].Close * portfolioHolding.Shares;
+                portfolioHolding.MarketValue = 0 == portfolioHolding.Prices.Count ? 0.0 : portfolioHolding.Prices[0].Close * portfolioHolding.Shares;
             }
 
             double totalMarketValue = this.Select(portfolioHolding => portfolioHolding.MarketValue).Sum();
