@@ -45,10 +45,10 @@ namespace MarketData.ValueAtRisk
       // this is required in the current use case only since we're not aligning all of the returns (which we really should)
       if (portfolioHoldings.Count > 1)
       {
-        // Every holding after the first must have as many prices as the longest among them. A
-        // shorter one fails the whole call with a message such as "248/250".
+        // Every holding after the first must have as many prices as the longest holding, the first
+        // included. A shorter one fails the whole call with a message such as "248/250".
         int maxNumberPrices = -1;
-        for (int i = 1; i < portfolioHoldings.Count; i++)
+        for (int i = 0; i < portfolioHoldings.Count; i++)
         {
           if (portfolioHoldings[i].Prices.Count > maxNumberPrices)
             maxNumberPrices = portfolioHoldings[i].Prices.Count;
