@@ -265,9 +265,9 @@ namespace MarketDataServer.Controllers
                 foreach (var item in result)
                 {
                     var detail = new MarketData.MarketDataModel.GainLossSummaryItemDetail(item);
-                    // The open lots are looked up by symbol alone; the account passed in is not
-                    // used for this call.
-                    var openTrade = PortfolioDA.GetOpenTradesSymbol(item.Symbol);
+                    // The open lots are looked up by symbol and then narrowed to the account
+                    // passed in.
+                    PortfolioTrades openTrade = new PortfolioTrades(PortfolioDA.GetOpenTradesSymbol(item.Symbol).Where(x => x.Account.Equals(account)).ToList());
                     var adjustedDividendYield = openTrade.GetWeightAdjustedDividendYield();
                     
                     var latestDate = MarketData.DataAccess.PricingDA.GetLatestDate(item.Symbol);
