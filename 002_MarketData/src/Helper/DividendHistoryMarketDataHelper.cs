@@ -211,8 +211,8 @@ namespace MarketData.Helper
         {
             DividendHistoryThreadHelper dividendHistortThreadHelper = (DividendHistoryThreadHelper)threadHelperContext;
 
-            // The event is set in finally, so a failure in the update still releases WaitAll,
-            // although the exception still reaches the pool thread.
+            // The event is set in finally, so a failure in the update still releases WaitAll; the
+            // exception is logged and does not reach the pool thread.
             try
             {
                 MDTrace.WriteLine(LogLevel.DEBUG, $"Load dividend history, Thread {Thread.CurrentThread.ManagedThreadId} started for {dividendHistortThreadHelper.Symbol}...");
@@ -221,6 +221,10 @@ namespace MarketData.Helper
                     successHits++;
 
                 MDTrace.WriteLine(LogLevel.DEBUG, $"Load dividend history, Thread {Thread.CurrentThread.ManagedThreadId} ended for {dividendHistortThreadHelper.Symbol}");
+            }
+            catch (Exception exception)
+            {
+                MDTrace.WriteLine(LogLevel.DEBUG, $"Load dividend history, Thread {Thread.CurrentThread.ManagedThreadId} failed for {dividendHistortThreadHelper.Symbol}: {exception}");
             }
             finally
             {
