@@ -88,6 +88,10 @@ namespace MarketData.Helper
 				UpdateMissingCIKEx(threadHelper.Symbol);
 				MDTrace.WriteLine(LogLevel.DEBUG, string.Format("Load CIK, Thread {0} ended for {1}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol));
 			}
+			catch (Exception exception)
+			{
+				MDTrace.WriteLine(LogLevel.DEBUG, string.Format("Load CIK, Thread {0} failed for {1}: {2}", Thread.CurrentThread.ManagedThreadId, threadHelper.Symbol, exception.ToString()));
+			}
 			finally
 			{
 				threadHelper.ResetEvent.Set();
