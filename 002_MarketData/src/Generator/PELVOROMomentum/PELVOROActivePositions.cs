@@ -90,8 +90,7 @@ namespace MarketData.Generator.PELVOROMomentum
             return position;
         }
         /// <summary>
-        /// Returns the index into the key snapshot, not the slot key. The two match only when the
-        /// keys were inserted in ascending order from 0. The comparison is by reference.
+        /// Returns the slot key holding the position, or -1. The comparison is by reference.
         /// </summary>
         public int FindSlotForPosition(PELVOROPosition searchPosition)
         {
@@ -102,7 +101,7 @@ namespace MarketData.Generator.PELVOROMomentum
                 foreach (PELVOROPosition p in positions)
                 {
                     if (p == searchPosition)
-                        return i;
+                        return slotIds[i];
                 }
             }
             return -1;
