@@ -248,12 +248,11 @@ namespace MarketData.DataAccess
                 StringBuilder sbQuery = new StringBuilder();
 
                 // This is a two-step lookup: it first finds the newest asof date, then fetches the
-                // row for that date. Despite its name, dtModified holds that asof value, not the
-                // modified column.
-                DateTime? dtModified = GetLatestIncomeStatementDate(symbol, periodType);
+                // row for that date.
+                DateTime? latestAsOf = GetLatestIncomeStatementDate(symbol, periodType);
                 // When no statement is stored, null is returned before a second connection is
                 // opened.
-                if (!dtModified.HasValue) { return null; }
+                if (!latestAsOf.HasValue) { return null; }
 
                 //
                 // Create SQL Connection to Data Source
@@ -272,7 +271,7 @@ namespace MarketData.DataAccess
                 // returned 0001-01-01, this query finds no row and the method returns null.
                 sbQuery.Append("and asof=")
                     .Append("'")
-                    .Append(Utility.DateTimeToStringYYYYHMMHDD(dtModified.Value)).
+                    .Append(Utility.DateTimeToStringYYYYHMMHDD(latestAsOf.Value)).
                     Append("'").Append(";");
 
                 sqlQuery = sbQuery.ToString();

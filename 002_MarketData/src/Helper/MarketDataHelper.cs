@@ -71,7 +71,7 @@ namespace MarketData.Helper
                 List<string> costOfRev = null;
                 List<string> sga = null;
                 List<string> grossProfit = null;
-                List<string> operatingIncome = null;
+                List<string> operatingExpenses = null;
                 List<string> randD = null;
                 List<string> netinc = null;
                 // Every other series is indexed by position against "Period End Date". Without the
@@ -98,10 +98,8 @@ namespace MarketData.Helper
                 if (jtoken != null)
                     grossProfit = jtoken.ToObject<List<string>>();
                 jtoken = jsonPath["Total Operating Expense"];
-                // The "Total Operating Expense" series is stored in OperatingExpenses, whatever
-                // the local variable is called.
                 if (jtoken != null)
-                    operatingIncome = jtoken.ToObject<List<string>>();
+                    operatingExpenses = jtoken.ToObject<List<string>>();
                 jtoken = jsonPath["Research and Development"];
                 if (jtoken != null)
                     randD = jtoken.ToObject<List<string>>();
@@ -173,8 +171,8 @@ namespace MarketData.Helper
                         istmt.SGA = FeedParser.ParseValue(sga[i]) * 1000000 * conversion;
                     if (grossProfit != null && grossProfit.Count > i)
                         istmt.GrossProfit = FeedParser.ParseValue(grossProfit[i]) * 1000000 * conversion;
-                    if (operatingIncome != null && operatingIncome.Count > i)
-                        istmt.OperatingExpenses = FeedParser.ParseValue(operatingIncome[i]) * 1000000 * conversion;
+                    if (operatingExpenses != null && operatingExpenses.Count > i)
+                        istmt.OperatingExpenses = FeedParser.ParseValue(operatingExpenses[i]) * 1000000 * conversion;
                     if (randD != null && randD.Count > i)
                         istmt.ResearchAndDevelopment = FeedParser.ParseValue(randD[i]) * 1000000 * conversion;
                     if (netinc != null && netinc.Count > i)
