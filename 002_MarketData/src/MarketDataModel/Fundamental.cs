@@ -186,105 +186,105 @@ namespace MarketData.MarketDataModel
         /// </summary>
         public Boolean IsZero()
         {
-            // Despite its name, this counts empty (zero or NaN) fields, not filled ones.
-            Double nonZero = 0.0;
+            // Counts empty (zero or NaN) fields.
+            Double emptyFieldCount = 0.0;
             Double totalFields = 29.0;
-            Double load = 0.0;
+            Double emptyPercent = 0.0;
 
             if (Utility.IsZeroOrNaN(Beta))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Low52))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(High52))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Volume))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(MarketCap))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(PE))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EPS))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(PEG))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(ReturnOnAssets))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(ReturnOnEquity))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TotalCash))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TotalDebt))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(SharesOutstanding))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Revenue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(SharesOutstanding))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Revenue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(RevenuePerShare))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(QtrlyRevenueGrowth))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(GrossProfit))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EBITDA))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(NetIncomeAvailableToCommon))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(BookValuePerShare))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(OperatingCashflow))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(LeveragedFreeCashflow))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Equity))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TrailingPE))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EnterpriseValue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EBIT))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(DebtToEquity))
-                nonZero++;
+                emptyFieldCount++;
 
-            load = nonZero / totalFields * 100.0;
+            emptyPercent = emptyFieldCount / totalFields * 100.0;
             // The logged figure is the filled percentage (100 minus the empty percentage), the
             // same value GetLoad returns.
-            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Fundamental load for {0} is {1}%", symbol, 100.0 - load));
+            MDTrace.WriteLine(LogLevel.DEBUG, String.Format("Fundamental load for {0} is {1}%", symbol, 100.0 - emptyPercent));
 
             // The limit is strict. At exactly 85 percent empty the record is not flagged.
-            if (load > 85.0)
+            if (emptyPercent > 85.0)
                 return true;
             
             return false;
@@ -297,99 +297,99 @@ namespace MarketData.MarketDataModel
         /// </summary>
         public double GetLoad()
         {
-            Double nonZero = 0.0;
+            Double emptyFieldCount = 0.0;
             Double totalFields = 29.0;
-            Double load = 0.0;
+            Double emptyPercent = 0.0;
 
             if (Utility.IsZeroOrNaN(Beta))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Low52))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(High52))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Volume))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(MarketCap))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(PE))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EPS))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(PEG))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(ReturnOnAssets))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(ReturnOnEquity))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TotalCash))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TotalDebt))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(SharesOutstanding))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Revenue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(SharesOutstanding))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Revenue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(RevenuePerShare))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(QtrlyRevenueGrowth))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(GrossProfit))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EBITDA))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(NetIncomeAvailableToCommon))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(BookValuePerShare))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(OperatingCashflow))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(LeveragedFreeCashflow))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(Equity))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(TrailingPE))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EnterpriseValue))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(EBIT))
-                nonZero++;
+                emptyFieldCount++;
 
             if (Utility.IsZeroOrNaN(DebtToEquity))
-                nonZero++;
+                emptyFieldCount++;
 
-            load = nonZero / totalFields * 100.0;
-            return 100.0 - load;
+            emptyPercent = emptyFieldCount / totalFields * 100.0;
+            return 100.0 - emptyPercent;
         }
 
         /// <summary>

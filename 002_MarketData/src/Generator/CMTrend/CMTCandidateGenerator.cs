@@ -210,15 +210,14 @@ namespace MarketData.Generator.CMTrend
                     return candidate;
                 }
 
-                // Despite its name, this is the lowest close in the 252 day window, used as the 52
-                // week low.
-                double lastPrice = prices.Min(x => x.Close);
+                // The lowest close in the 252 day window, used as the 52 week low.
+                double price52WeekLow = prices.Min(x => x.Close);
 
 
 
                 double priceByLow52 = currentPrice.Close;
                 // Example: a close of 60 against a low of 40 gives (60-40)/40*100 = 50%.
-                double percentReturnOver52WeekLow = ((priceByLow52 - lastPrice) / lastPrice * 100);
+                double percentReturnOver52WeekLow = ((priceByLow52 - price52WeekLow) / price52WeekLow * 100);
 
                 // 6)  Is return over the 52 week low below the minimum
                 if (percentReturnOver52WeekLow < cmtParams.MinPercentReturnOver52WeekLow)
