@@ -139,26 +139,26 @@ namespace MarketDataServer.Controllers
                 foreach (var item in result)
                 {
                     var detail = new MarketData.MarketDataModel.GainLossSummaryItemDetail(item);
-                    var openTrade = trades = PortfolioDA.GetOpenTradesSymbol(item.Symbol);
+                    var openTrades = trades = PortfolioDA.GetOpenTradesSymbol(item.Symbol);
                     var adjustedDividendYield = trades.GetWeightAdjustedDividendYield();
                     var latestDate = MarketData.DataAccess.PricingDA.GetLatestDate(item.Symbol);
                     // The skip comes after the yield and latest-date lookups, so those calls are
                     // made even for symbols that get dropped. A dropped symbol gets no detail row
                     // and does not count toward the summary.
-                    if (openTrade is null || 0 == openTrade.Count)
+                    if (openTrades is null || 0 == openTrades.Count)
                         continue;
-                    var shares = openTrade.Cast<PortfolioTrade>().Select(trade => trade.Shares).Sum();
-                    var exposure = openTrade.Sum(x => x.Exposure());
+                    var shares = openTrades.Cast<PortfolioTrade>().Select(trade => trade.Shares).Sum();
+                    var exposure = openTrades.Sum(x => x.Exposure());
                     // Recreates the generator if the field was cleared, so GenerateGainLoss always
                     // has an instance.
                     if (null == gainLossGenerator)
                        gainLossGenerator = new ActiveGainLossGenerator();
-                    var allGainLoss = gainLossGenerator.GenerateGainLoss(openTrade);
+                    var allGainLoss = gainLossGenerator.GenerateGainLoss(openTrades);
                     // Best gain/loss percent across the generated history of the open lots.
                     // FirstOrDefault gives null when that history is empty.
                     var allTimeGainLoss = allGainLoss.OrderByDescending(x => x.GainLossPercent).FirstOrDefault();
 
-                    detail.Lots = openTrade.Count;
+                    detail.Lots = openTrades.Count;
                     detail.Shares = shares;
                     detail.Exposure = exposure;
                     // A NaN yield leaves DividendYield and AnnualDividend at their defaults.
@@ -181,16 +181,16 @@ namespace MarketDataServer.Controllers
 
                     }
                     var dateGen = new DateGenerator();
-                    var latestPriceDate = dateGen.FindPrevBusinessDay(latestDate);
+                    var previousPriceDate = dateGen.FindPrevBusinessDay(latestDate);
                     var latestPrice = PricingDA.GetPrice(item.Symbol, latestDate);
-                    var previousPrice = PricingDA.GetPrice(item.Symbol, latestPriceDate);
+                    var previousPrice = PricingDA.GetPrice(item.Symbol, previousPriceDate);
                     // If no price exists one business day back, for example after a market
                     // holiday, step back one more business day. This happens only once, and only
                     // when a latest price was found.
                     if ((null == previousPrice) && (null != latestPrice))
                     {
-                        latestPriceDate = dateGen.FindPrevBusinessDay(latestPriceDate);
-                        previousPrice = PricingDA.GetPrice(item.Symbol, latestPriceDate);
+                        previousPriceDate = dateGen.FindPrevBusinessDay(previousPriceDate);
+                        previousPrice = PricingDA.GetPrice(item.Symbol, previousPriceDate);
                     }
                     if ((null != latestPrice) && (null != previousPrice))
                     {
@@ -267,22 +267,22 @@ namespace MarketDataServer.Controllers
                     var detail = new MarketData.MarketDataModel.GainLossSummaryItemDetail(item);
                     // The open lots are looked up by symbol and then narrowed to the account
                     // passed in.
-                    PortfolioTrades openTrade = new PortfolioTrades(PortfolioDA.GetOpenTradesSymbol(item.Symbol).Where(x => x.Account.Equals(account)).ToList());
-                    var adjustedDividendYield = openTrade.GetWeightAdjustedDividendYield();
+                    PortfolioTrades openTrades = new PortfolioTrades(PortfolioDA.GetOpenTradesSymbol(item.Symbol).Where(x => x.Account.Equals(account)).ToList());
+                    var adjustedDividendYield = openTrades.GetWeightAdjustedDividendYield();
                     
                     var latestDate = MarketData.DataAccess.PricingDA.GetLatestDate(item.Symbol);
                     // Symbols without open lots are left out of both the detail rows and the
                     // summary.
-                    if (openTrade is null || 0 == openTrade.Count)
+                    if (openTrades is null || 0 == openTrades.Count)
                         continue;
-                    var shares = openTrade.Cast<PortfolioTrade>().Select(trade => trade.Shares).Sum();
-                    var exposure = openTrade.Sum(x => x.Exposure());
+                    var shares = openTrades.Cast<PortfolioTrade>().Select(trade => trade.Shares).Sum();
+                    var exposure = openTrades.Sum(x => x.Exposure());
                     if (null == gainLossGenerator)
                         gainLossGenerator = new ActiveGainLossGenerator();
-                    var allGainLoss = gainLossGenerator.GenerateGainLoss(openTrade);
+                    var allGainLoss = gainLossGenerator.GenerateGainLoss(openTrades);
                     var allTimeGainLoss = allGainLoss.OrderByDescending(x => x.GainLossPercent).FirstOrDefault();
             
-                    detail.Lots = openTrade.Count;
+                    detail.Lots = openTrades.Count;
                     detail.Shares = shares;
                     detail.Exposure = exposure;
                     if (!Double.IsNaN(adjustedDividendYield))
@@ -299,15 +299,15 @@ namespace MarketDataServer.Controllers
 
                     }
                     var dateGen = new DateGenerator();
-                    var latestPriceDate = dateGen.FindPrevBusinessDay(latestDate);
+                    var previousPriceDate = dateGen.FindPrevBusinessDay(latestDate);
                     var latestPrice = PricingDA.GetPrice(item.Symbol, latestDate);
-                    var previousPrice = PricingDA.GetPrice(item.Symbol, latestPriceDate);
+                    var previousPrice = PricingDA.GetPrice(item.Symbol, previousPriceDate);
                     // One extra business-day step back when the prior day has no price, tried only
                     // once.
                     if ((null == previousPrice) && (null != latestPrice))
                     {
-                        latestPriceDate = dateGen.FindPrevBusinessDay(latestPriceDate);
-                        previousPrice = PricingDA.GetPrice(item.Symbol, latestPriceDate);
+                        previousPriceDate = dateGen.FindPrevBusinessDay(previousPriceDate);
+                        previousPrice = PricingDA.GetPrice(item.Symbol, previousPriceDate);
                     }
                     if ((null != latestPrice) && (null != previousPrice))
                     {
