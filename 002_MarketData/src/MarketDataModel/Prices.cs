@@ -415,7 +415,7 @@ namespace MarketData.MarketDataModel
 
             Prices pricesMonthly = new Prices();
 
-            DateTime earstDate = dateGenerator.GetCurrMonthStart(asof);
+            DateTime monthStart = dateGenerator.GetCurrMonthStart(asof);
             DateTime earliestKnownDate = PricingDA.GetEarliestDate(symbol);
 
             Dictionary<DateTime, Price> pricesByDate = new Dictionary<DateTime, Price>();
@@ -425,30 +425,30 @@ namespace MarketData.MarketDataModel
             // than the sampling loop needs.
             while (dates.Count < months + 5)
             {
-                dates.Add(earstDate);
-                earstDate = dateGenerator.GetPrevMonthStart(earstDate);
+                dates.Add(monthStart);
+                monthStart = dateGenerator.GetPrevMonthStart(monthStart);
             }
 
-            DateTime earlistRequired5DaysBefore = dateGenerator.DaysAddActual(asof, 5);
+            DateTime fiveDaysAfterAsOf = dateGenerator.DaysAddActual(asof, 5);
 
-            Prices pricesEnd = PricingDA.GetPrices(symbol, earlistRequired5DaysBefore, dates[dates.Count - 1]);
+            Prices pricesEnd = PricingDA.GetPrices(symbol, fiveDaysAfterAsOf, dates[dates.Count - 1]);
             // Add throws if the fetched prices contain a duplicate date.
             foreach (var p in pricesEnd)
                 pricesByDate.Add(p.Date, p);
 
-            earstDate = dateGenerator.GetCurrMonthStart(asof);
-            if (earstDate > asof)
+            monthStart = dateGenerator.GetCurrMonthStart(asof);
+            if (monthStart > asof)
             {
-                earstDate = dateGenerator.GetPrevMonthStart(asof);
+                monthStart = dateGenerator.GetPrevMonthStart(asof);
             }
             while (pricesMonthly.Count< months+1)
             {
-                Price p = GetPrice(symbol, earstDate, pricesByDate);
+                Price p = GetPrice(symbol, monthStart, pricesByDate);
                 if (p == null)
                     return null;
                 pricesMonthly.Add(p);
-                earstDate = dateGenerator.GetPrevMonthStart(earstDate);
-                if (earstDate < earliestKnownDate)
+                monthStart = dateGenerator.GetPrevMonthStart(monthStart);
+                if (monthStart < earliestKnownDate)
                 {
                     break;
                 }
