@@ -85,17 +85,17 @@ namespace MarketData.Generator
                     fastSlowSignal.MACDFast = mcds.MACD;
                 }
 
-                var v0 = new MACDFastSlowSignals(dict.Values);
-                v0.Symbol = symbol;
+                var fastSlowSignals = new MACDFastSlowSignals(dict.Values);
+                fastSlowSignals.Symbol = symbol;
                 // Prices are newest-first, so the last element is the earliest date.
-                v0.FromDate = prices[prices.Count - 1].Date;
-                v0.ThruDate = prices[0].Date;
+                fastSlowSignals.FromDate = prices[prices.Count - 1].Date;
+                fastSlowSignals.ThruDate = prices[0].Date;
                 // The dictionary has no defined order, so the result is sorted ascending by date.
-                v0.Sort(new MACDFastSlowSignalsComparerAsc());
-                v0.SlowCondensedSignals = slowSignals;
-                v0.FastCondensedSignals = fastSignals;
+                fastSlowSignals.Sort(new MACDFastSlowSignalsComparerAsc());
+                fastSlowSignals.SlowCondensedSignals = slowSignals;
+                fastSlowSignals.FastCondensedSignals = fastSignals;
 
-                return v0;
+                return fastSlowSignals;
             }
             catch (Exception ex)
             {

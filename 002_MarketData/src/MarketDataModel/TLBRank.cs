@@ -43,35 +43,35 @@ namespace MarketData.MarketDataModel
             //
             // Create sorted lists and rank based on order.
             //
-            TLBItemList items1 = new TLBItemList(items);
-            TLBItemList items2 = new TLBItemList(items);
-            TLBItemList items3 = new TLBItemList(items);
+            TLBItemList itemsSortedByROC = new TLBItemList(items);
+            TLBItemList itemsSortedByROIC = new TLBItemList(items);
+            TLBItemList itemsSortedByEarningsYield = new TLBItemList(items);
 
             // Ascending sort: the comparers put NaN first, so missing values get the lowest rank
             // numbers and the smallest metric gets rank 0.
-            items1.Sort(new TLBListByROC());
-            items2.Sort(new TLBListByROIC());
-            items3.Sort(new TLBListByEarningsYield());
+            itemsSortedByROC.Sort(new TLBListByROC());
+            itemsSortedByROIC.Sort(new TLBListByROIC());
+            itemsSortedByEarningsYield.Sort(new TLBListByEarningsYield());
 
-            for (int i = 0; i < items1.Count; i++)
+            for (int i = 0; i < itemsSortedByROC.Count; i++)
             {
-                string sym = items1[i].Symbol;
+                string sym = itemsSortedByROC[i].Symbol;
                 // With duplicate symbols only the first position in sort order counts, and every
                 // duplicate receives that same rank.
                 if (!rankROC.ContainsKey(sym))
                     rankROC.Add(sym, i);
             }
 
-            for (int i = 0; i < items2.Count; i++)
+            for (int i = 0; i < itemsSortedByROIC.Count; i++)
             {
-                string sym = items2[i].Symbol;
+                string sym = itemsSortedByROIC[i].Symbol;
                 if (!rankROIC.ContainsKey(sym))
                     rankROIC.Add(sym, i);
             }
 
-            for (int i = 0; i < items3.Count; i++)
+            for (int i = 0; i < itemsSortedByEarningsYield.Count; i++)
             {
-                string sym = items3[i].Symbol;
+                string sym = itemsSortedByEarningsYield[i].Symbol;
                 if (!rankEarningsYield.ContainsKey(sym))
                     rankEarningsYield.Add(sym, i);
             }
@@ -237,30 +237,30 @@ namespace MarketData.MarketDataModel
             //
             // Create sorted list and ranking of current indexes.
             //
-            Valuations valuations1 = new Valuations(valuations);
-            valuations1.Sort(new ValuationsByROIC());
-            Valuations valuations2 = new Valuations(valuations);
-            valuations2.Sort(new ValuationsByROC());
-            Valuations valuations3 = new Valuations(valuations);
-            valuations3.Sort(new ValuationsByEarningsYield());
+            Valuations valuationsSortedByROIC = new Valuations(valuations);
+            valuationsSortedByROIC.Sort(new ValuationsByROIC());
+            Valuations valuationsSortedByROC = new Valuations(valuations);
+            valuationsSortedByROC.Sort(new ValuationsByROC());
+            Valuations valuationsSortedByEarningsYield = new Valuations(valuations);
+            valuationsSortedByEarningsYield.Sort(new ValuationsByEarningsYield());
 
-            for (int i = 0; i < valuations1.Count; i++)
+            for (int i = 0; i < valuationsSortedByROIC.Count; i++)
             {
-                string sym = valuations1[i].Symbol;
+                string sym = valuationsSortedByROIC[i].Symbol;
                 if (!rankROIC.ContainsKey(sym))
                     rankROIC.Add(sym, i);
             }
 
-            for (int i = 0; i < valuations2.Count; i++)
+            for (int i = 0; i < valuationsSortedByROC.Count; i++)
             {
-                string sym = valuations2[i].Symbol;
+                string sym = valuationsSortedByROC[i].Symbol;
                 if (!rankROC.ContainsKey(sym))
                     rankROC.Add(sym, i);
             }
 
-            for (int i = 0; i < valuations3.Count; i++)
+            for (int i = 0; i < valuationsSortedByEarningsYield.Count; i++)
             {
-                string sym = valuations3[i].Symbol;
+                string sym = valuationsSortedByEarningsYield[i].Symbol;
                 if (!rankEarningsYield.ContainsKey(sym))
                     rankEarningsYield.Add(sym, i);
             }
