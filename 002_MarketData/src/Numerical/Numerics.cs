@@ -547,18 +547,18 @@ namespace MarketData.Numerical
         /// </summary>
         public static float DownStd(ref float[] values)
         {
-            float above;
+            float mean;
             float sum = 0;
             if (1 >= values.Length)
                 return sum;
 
-            above = Mean(ref values);
+            mean = Mean(ref values);
 
             foreach (float x in values)
             {
 
-                if (x < above)
-                    sum += (float)Math.Pow(x - above, 2.0);
+                if (x < mean)
+                    sum += (float)Math.Pow(x - mean, 2.0);
             }
 
             return (float)Math.Sqrt((float)(sum / (float)(values.Length - 1)));

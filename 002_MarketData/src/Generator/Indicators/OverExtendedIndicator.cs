@@ -23,14 +23,14 @@ namespace MarketData.Generator.Indicators
             bool overExtended = false;
             // Fetches four times dayCount prices so the band generator has enough history to fill
             // dayCount band values; e.g. 20 days asks for 80 prices.
-            Prices ticker1Pricing = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
+            Prices prices = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
 
             // Null means no pricing at all, which is kept separate from false (no violation
             // found).
-            if (ticker1Pricing == null || ticker1Pricing.Count == 0)
+            if (prices == null || prices.Count == 0)
                 return null;
 
-            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(ticker1Pricing, dayCount);
+            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(prices, dayCount);
             if (bollingerBands == null)
                 return false;
 
@@ -54,12 +54,12 @@ namespace MarketData.Generator.Indicators
         public static bool? IsOverextended(string symbol, DateTime pricingDate, int dayCount = 20, int violationThreshhold = 1)
         {
             bool overExtended = false;
-            Prices ticker1Pricing = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
+            Prices prices = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
 
-            if (ticker1Pricing == null || ticker1Pricing.Count == 0)
+            if (prices == null || prices.Count == 0)
                 return null;
 
-            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(ticker1Pricing, dayCount);
+            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(prices, dayCount);
 
             if (bollingerBands == null)
                 return false;
@@ -84,12 +84,12 @@ namespace MarketData.Generator.Indicators
         public static bool? IsOverextended(string symbol, DateTime pricingDate, int dayCount = 20, int violationThreshhold = 1, double paramMarginPercent = 1.0)
         {
             bool overExtended = false;
-            Prices ticker1Pricing = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
+            Prices prices = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
 
-            if (ticker1Pricing == null || ticker1Pricing.Count == 0)
+            if (prices == null || prices.Count == 0)
                 return null;
 
-            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(ticker1Pricing, dayCount);
+            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(prices, dayCount);
 
             if (bollingerBands == null)
                 return false;
@@ -113,12 +113,12 @@ namespace MarketData.Generator.Indicators
         /// </summary>
         public static int? OverExtendedCount(string symbol, DateTime pricingDate, int dayCount = 20)
         {
-            Prices ticker1Pricing = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
+            Prices prices = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, dayCount * 4);
 
-            if (ticker1Pricing == null || ticker1Pricing.Count == 0)
+            if (prices == null || prices.Count == 0)
                 return null;
 
-            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(ticker1Pricing, dayCount);
+            BollingerBands bollingerBands = BollingerBandGenerator.GenerateBollingerBands(prices, dayCount);
 
             if (bollingerBands == null)
                 return null;

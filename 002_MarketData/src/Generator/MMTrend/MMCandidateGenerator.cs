@@ -86,8 +86,8 @@ namespace MarketData.Generator.MMTrend
                 }
                 // Counts every day in the window below MinVolume, so a single thin day fails the
                 // liquidity check when it is on.
-                int shortDaysAvgVol = prices.Cast<Price>().Where(xPrice => xPrice.Volume < mmParams.MinVolume).Count();
-                if (mmParams.LiquidityCheck && shortDaysAvgVol > 0)
+                int lowVolumeDays = prices.Cast<Price>().Where(xPrice => xPrice.Volume < mmParams.MinVolume).Count();
+                if (mmParams.LiquidityCheck && lowVolumeDays > 0)
                 {
                     mmCandidate.Violation = true;
                     mmCandidate.Symbol = symbol;

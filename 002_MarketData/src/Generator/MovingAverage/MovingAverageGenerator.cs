@@ -163,10 +163,10 @@ namespace MarketData.Generator.MovingAverage
                 int i = 0;
                 while (i < values.Count)
                 {
-                    DMAValue value_Renamed = values[i];
+                    DMAValue dmaValue = values[i];
 
                     DMAValue movingAverageValue = new DMAValue();
-                    movingAverageValue.Date = value_Renamed.Date;
+                    movingAverageValue.Date = dmaValue.Date;
                     float[] vals = null;
 
                     // A null window means fewer than dayCount values remain from index i; since
@@ -179,7 +179,7 @@ namespace MarketData.Generator.MovingAverage
                     }
 
                     movingAverageValue.MAValue = Numerics.Mean(ref vals);
-                    movingAverageValue.Value = value_Renamed.Value;
+                    movingAverageValue.Value = dmaValue.Value;
 
                     // NaN means are skipped, so output dates can have gaps and may be fewer than
                     // the input.
