@@ -738,7 +738,7 @@ namespace MarketData.CSVHelper
             {
                 String column = columns[idx];
                 // Strips surrounding quotes from each name.
-                column = (StringParser.ParseDelimitedString((string)column))[0];
+                column = (StringParser.ParseDelimitedString(column))[0];
                 columns[idx] = column;
             }
         }

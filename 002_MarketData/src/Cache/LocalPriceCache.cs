@@ -385,7 +385,7 @@ namespace MarketData.Cache
             // Reads the dictionary under the type lock that the mutators use.
             lock (typeof(LocalPriceCache))
             {
-                long count = (long)0;
+                long count = 0;
                 List<string> symbolList = priceCache.Keys.ToList();
                 foreach (string symbol in symbolList)
                 {
@@ -404,7 +404,7 @@ namespace MarketData.Cache
         {
             int elapsed = 0;
             int sleepPeriod = 1000;
-            long count=(long)0;
+            long count=0;
 
             while (threadRun)
             {

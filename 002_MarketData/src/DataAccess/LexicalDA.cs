@@ -180,7 +180,7 @@ namespace MarketData.DataAccess
 				if (sqlReader.Read() == true)
 				{
 					if (!sqlReader.IsDBNull(0))
-						recordsreturned = (int)sqlReader.GetInt32(0);
+						recordsreturned = sqlReader.GetInt32(0);
 				}
 				sqlCmd.Dispose();
 				return (recordsreturned == 0 ? false : true);

@@ -48,7 +48,7 @@ namespace MarketData.DataAccess
 				// Only the first row is read; symbol is the key, so at most one row is expected.
 				if (sqlReader.Read() == true)
 				{
-					retval = (string)sqlReader.GetString(0);
+					retval = sqlReader.GetString(0);
 				}
 				return retval;
 			}
@@ -210,7 +210,7 @@ namespace MarketData.DataAccess
 				// count(*) always yields one row, so Read is not checked; any failure falls
 				// through to the catch and reports false.
 				sqlReader.Read();
-				recordsreturned = (int)sqlReader.GetInt32(0);
+				recordsreturned = sqlReader.GetInt32(0);
 				return (recordsreturned > 0 ? true : false);
 			}
 			catch (Exception e)

@@ -467,7 +467,7 @@ namespace MarketData.Utils
         public static DateTime LongToDate(long longDate)
         {
             int year = (int)longDate / 10000;
-            int month = (int)(longDate / (long)100) - (year * 100);
+            int month = (int)(longDate / 100) - (year * 100);
             int day = (int)(longDate - (((long)((int)longDate / 100)) * 100));
             return new DateTime(year, month, day);
         }

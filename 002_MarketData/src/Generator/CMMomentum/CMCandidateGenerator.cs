@@ -144,7 +144,7 @@ namespace MarketData.Generator.CMMomentum
 
             for (int i = 0; i < prices.Count; i++)
             {
-                Price price = (Price)prices[i];
+                Price price = prices[i];
                 // Log closes make the fitted slope a compounding rate. A close of zero or below
                 // would give -Infinity or NaN, but the penny check above already drops closes
                 // under 1.
@@ -277,7 +277,7 @@ namespace MarketData.Generator.CMMomentum
 
             for (int i = 0; i < prices.Count; i++)
             {
-                Price price = (Price)prices[i];
+                Price price = prices[i];
                 dataPoints[i] = Math.Log(price.Close);
             }
 
@@ -350,7 +350,7 @@ namespace MarketData.Generator.CMMomentum
 
                 for (int i = 0; i < prices.Count; i++)
                 {
-                    Price price = (Price)prices[i];
+                    Price price = prices[i];
                     dataPoints[i] = Math.Log(price.Close);
                 }
 

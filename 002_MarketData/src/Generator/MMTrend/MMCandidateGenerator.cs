@@ -97,7 +97,7 @@ namespace MarketData.Generator.MMTrend
                 // Index 0 is the newest price, and the Take calls below rely on this order. A
                 // symbol that did not trade on tradeDate is rejected, so no candidate is scored on
                 // stale prices.
-                Price currentPrice = (Price) prices[0];
+                Price currentPrice = prices[0];
                 if (currentPrice.Date != tradeDate)
                 {
                     mmCandidate.Violation = true;

@@ -216,7 +216,7 @@ namespace MarketData.Generator.PELVOROMomentum
                 double v1D = prices.GetReturn1D();
                 // One day under 10,000 shares is tolerated. Two or more such days reject the
                 // symbol.
-                if (prices.Where(xPrice => xPrice.Volume < (long)10000).Cast<Price>().Count() > 1)
+                if (prices.Where(xPrice => xPrice.Volume < 10000).Count() > 1)
                 {
                     candidateViolations.Add(new CandidateViolation(symbol, "Liquidity violation."));
                     continue;
