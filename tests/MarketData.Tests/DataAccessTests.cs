@@ -116,6 +116,87 @@ namespace MarketData.Tests
             YieldCurveData data = YieldCurveDA.GetYieldCurve(date);
             Assert.Equal(new[] { 1.0, 3, 6, 10, 20, 30, 50, 70, 100, 200, 300 }, new[] { data.Mo1, data.Mo3, data.Mo6, data.Yr1, data.Yr2, data.Yr3, data.Yr5, data.Yr7, data.Yr10, data.Yr20, data.Yr30 });
             Assert.Equal(3, YieldCurveDA.GetRiskFreeRate(date.AddDays(3)));
+
+            // A curve with no one-month point.
+            DateTime gapDate = new DateTime(1984, 3, 14);
+            TestDb.Market("delete from yieldcurve where date=@p0", gapDate);
+            Assert.True(YieldCurveDA.InsertOrUpdate(new YieldCurve { new YieldCurveData { Date = gapDate, Mo1 = double.NaN, Mo3 = 3, Yr10 = 100 } }));
+            YieldCurveData gap = YieldCurveDA.GetYieldCurve(gapDate);
+            Assert.NotNull(gap);
+            Assert.True(double.IsNaN(gap.Mo1));
+            Assert.Equal(new[] { 3.0, 100 }, new[] { gap.Mo3, gap.Yr10 });
+            YieldCurve window = YieldCurveDA.GetYieldCurve(gapDate, 1);
+            Assert.NotNull(window);
+            Assert.True(double.IsNaN(Assert.Single(window).Mo1));
+        }
+
+        [Fact]
+        public void PricesWithMissingCloseOrVolumeComeBack()
+        {
+            Clear("prices", "ZZDAQ");
+            DateTime date = new DateTime(2024, 6, 3);
+            // A price with no close or adjusted close, and a stored row with no volume or adjusted close.
+            Assert.True(PricingDA.InsertPrices(new Prices { new Price { Symbol = "ZZDAQ", Date = date, Open = 10, High = 12, Low = 9, Close = double.NaN, AdjClose = double.NaN } }));
+            TestDb.Market("insert into prices (date,symbol,open,high,low,close,volume,adjclose) values (@p0,@p1,10,12,9,11,null,null)", date.AddDays(1), "ZZDAQ");
+
+            Prices prices = PricingDA.GetPrices("ZZDAQ", date.AddDays(1), date);
+            Assert.Equal(2, prices.Count);
+            Assert.Equal(new long[] { 0, 0 }, prices.Select(p => p.Volume));
+            Assert.Equal(11, prices[0].Close);
+            Assert.True(double.IsNaN(prices[0].AdjClose));
+            Assert.True(double.IsNaN(prices[1].Close));
+            Assert.Equal(10, prices[1].Open);
+        }
+
+        [Fact]
+        public void CurrencyConversionDateFoundOnOrBeforeALaterDay()
+        {
+            DateTime date = new DateTime(2024, 6, 3);
+            TestDb.Market("delete from currencyconversion where source_currency=@p0", "ZZDAX");
+            TestDb.Market("insert into currencyconversion (asof,source_currency,destination_currency,units_per_source,source_per_unit) values (@p0,@p1,@p2,2,0.5)", date, "ZZDAX", "ZZDAY");
+
+            Assert.Equal<DateTime?>(date, CurrencyConversionDA.GetMaxDateForCurrency("ZZDAX", "ZZDAY", date.AddDays(3)));
+            Assert.Null(CurrencyConversionDA.GetMaxDateForCurrency("ZZDAX", "ZZDAY", date.AddDays(-1)));
+        }
+
+        [Fact]
+        public void EconomicIndicatorsReplaceOnlyEachCountrysOwnYears()
+        {
+            TestDb.Market("delete from EconomicIndicators where country_code in (@p0,@p1)", "ZZDE1", "ZZDE2");
+            TestDb.Market("insert into EconomicIndicators (country_code,indicator_code,indicator_value,year) values (@p0,'ZZGDP',1,2021)", "ZZDE1");
+            EconomicIndicators indicators = new EconomicIndicators
+            {
+                new EconomicIndicator { CountryCode = "ZZDE1", CountryName = "ZZ One", IndicatorCode = "ZZGDP", IndicatorName = "GDP", IndicatorValue = 2, Year = 2020, Source = "ZZ" },
+                new EconomicIndicator { CountryCode = "ZZDE2", CountryName = "ZZ Two", IndicatorCode = "ZZGDP", IndicatorName = "GDP", IndicatorValue = 3, Year = 2021, Source = "ZZ" }
+            };
+            Assert.True(EconomicIndicatorDA.InsertUpdateEconomicIndicators(indicators));
+
+            EconomicIndicators stored = EconomicIndicatorDA.GetEconomicIndicators();
+            Assert.Equal(new[] { 2020, 2021 }, stored.Where(e => e.CountryCode == "ZZDE1").Select(e => e.Year).OrderBy(year => year));
+            Assert.Equal(new[] { 2021 }, stored.Where(e => e.CountryCode == "ZZDE2").Select(e => e.Year));
+        }
+
+        [Fact]
+        public void FirstCashTransactionOfANewAccountStartsTheBalance()
+        {
+            TestDb.Portfolio("delete from cash where account=@p0", "ZZDACASH");
+            Assert.True(CashDA.AddTransaction(new CashTransaction { Account = "ZZDACASH", TransactionDate = new DateTime(2024, 6, 3), Description = "deposit", Credit = 100 }));
+            Assert.Equal(100, CashDA.GetBalance("ZZDACASH"));
+        }
+
+        [Fact]
+        public void ZacksRankOfASymbolMissingFromSecurityMasterComesBack()
+        {
+            TestDb.Market("delete from securitymaster where symbol=@p0", "ZZDAZ");
+            Clear("analystratings", "ZZDAZ");
+            Clear("zacksrank", "ZZDAZ");
+            TestDb.Market("insert into zacksrank (symbol,date,zacks_rank,type) values (@p0,@p1,'Buy','Upgrades')", "ZZDAZ", new DateTime(2024, 6, 3));
+
+            AnalystRatings ratings = AnalystRatingsDA.GetAnalystRatings("ZZDAZ");
+            Assert.NotNull(ratings);
+            AnalystRating rating = Assert.Single(ratings);
+            Assert.Null(rating.CompanyName);
+            Assert.Equal(new[] { "Zacks", "Upgrades", "Buy" }, new[] { rating.BrokerageFirm, rating.Type, rating.RatingsChange });
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace MarketData.Tests
             Assert.Equal(new DateTime(2099, 7, 2), dateGenerator.GetPrevBusinessDay(new DateTime(2099, 7, 5)));
             Assert.Equal(new DateTime(2099, 7, 6), dateGenerator.GetNextBusinessDay(new DateTime(2099, 7, 3)));
             Assert.Equal(new DateTime(2099, 6, 29), dateGenerator.FindPastBusinessDay(new DateTime(2099, 7, 6), 4));
+            Assert.Equal(new DateTime(2099, 6, 26), dateGenerator.GetPrevFriday(new DateTime(2099, 7, 8)));
         }
     }
 }

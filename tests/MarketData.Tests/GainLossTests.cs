@@ -164,6 +164,12 @@ namespace MarketData.Tests
             // 100 bins from -0.10 to 0.01; one sample is the 5% tail, so the walk stops in the bin of -0.05.
             Assert.Equal(-0.0494, var.VaRPercent, 3);
             Assert.Equal(10 * closes[20] * var.VaRPercent, var.VaRExpectedLoss, 6);
+
+            // A second holding with only the 10 newest of the first one's 21 prices.
+            holdings.Add(new PortfolioHolding { Symbol = "ZZGLW", Shares = 1, Prices = new Prices(holdings[0].Prices.Take(10).ToList()), MarketValue = 100 });
+            VaRResult shortHistory = HistoricalVaR.GetVaR(holdings, 95);
+            Assert.False(shortHistory.Success);
+            Assert.EndsWith("ZZGLW.  10/21", shortHistory.Message);
         }
 
         [Fact]

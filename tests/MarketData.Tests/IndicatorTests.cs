@@ -154,6 +154,20 @@ namespace MarketData.Tests
         }
 
         [Fact]
+        public void StochasticSignalsFollowTheBandOfK()
+        {
+            // Newest first: %K rises from 30 to 50.5 with %K above %D on both days.
+            Stochastics stochastics = new Stochastics();
+            foreach (var (day, pk, pd) in new[] { (3, 50.5, 40.0), (2, 30.0, 25.0) })
+                stochastics.Add(new StochasticElement { Symbol = "ZZISTS", Date = new DateTime(2024, 1, day), PK = pk, PD = pd });
+
+            Signals signals = SignalGenerator.GenerateSignals(stochastics);
+
+            Assert.Equal(new[] { "SB", "WB" }, signals.Select(s => s.SignalIndicatorString));
+            Assert.Equal(new DateTime(2024, 1, 3), signals[1].SignalDate);
+        }
+
+        [Fact]
         public void StochasticsOfPricesPassedIn()
         {
             double[] closes = { 10, 12, 11, 14, 13, 15, 12, 16 };
@@ -346,6 +360,9 @@ namespace MarketData.Tests
             Element[] target = { new Element(1.5, 0) };
             Assert.True(CatmullRom.PerformSpline(CatmullRom.CreateSplineSourceElements(new double[] { 0, 1, 2, 3 }, new double[] { 0, 1, 4, 9 }), target));
             Near(2.25, target[0].Row);
+            Element[] falling = { new Element(1.5, 0) };
+            Assert.True(CatmullRom.PerformSpline(CatmullRom.CreateSplineSourceElements(new double[] { 3, 2, 1, 0 }, new double[] { 9, 4, 1, 0 }), falling));
+            Near(2.25, falling[0].Row);
 
             float[] normal = { -1.5f, -1f, -0.6f, -0.3f, 0f, 0.3f, 0.6f, 1f, 1.5f };
             float[] shifted = normal.Select(x => x + 3).ToArray();

@@ -71,17 +71,25 @@ namespace MarketData.Tests
         {
             DateTime day = new DateTime(2098, 3, 4);
             TestDb.Market("delete from headlines where symbol like 'ZZSV%'");
-            TestDb.Market("delete from securitymaster where symbol in ('ZZSVA','ZZSVB')");
+            TestDb.Market("delete from securitymaster where symbol in ('ZZSVA','ZZSVB','ZZSVN')");
             TestDb.Market("insert into securitymaster (symbol,company) values ('ZZSVA','Zz Server A'),('ZZSVB','Zz Server B')");
             TestDb.Market("insert into headlines (symbol,asof,headline,source,modified) values (@p0,@p1,@p2,'Test',@p3)", "ZZSVA", day, "ZZSV first", day.AddHours(9));
             TestDb.Market("insert into headlines (symbol,asof,headline,source,modified) values (@p0,@p1,@p2,'Test',@p3)", "ZZSVB", day, "ZZSV second", day.AddHours(10));
             TestDb.Market("insert into headlines (symbol,asof,headline,source,modified) values (@p0,@p1,@p2,'Test',@p3)", "ZZSVA", day.AddDays(-1), "ZZSV older", day.AddHours(-12));
+            // ZZSVN has no securitymaster row.
+            TestDb.Market("insert into headlines (symbol,asof,headline,source,modified) values (@p0,@p1,@p2,'Test',@p3)", "ZZSVN", day, "ZZSV no company", day.AddHours(8));
             try
             {
                 string token = Token();
                 List<Headline> latest = Get<List<Headline>>("headlines/getlatestheadlines?token=" + token);
-                Assert.Equal(new[] { "ZZSV second", "ZZSV first" }, latest.Select(x => x.Entry));
+                Assert.Equal(new[] { "ZZSV second", "ZZSV first", "ZZSV no company" }, latest.Select(x => x.Entry));
                 Assert.Equal("Zz Server B", latest[0].CompanyName);
+                Assert.Equal("ZZSVN", latest[2].Symbol);
+                Assert.Null(latest[2].CompanyName);
+
+                List<Headline> byDate = Get<List<Headline>>("headlines/getheadlines?headlineDate=2098-03-04&token=" + token);
+                Assert.Equal(new[] { "ZZSV second", "ZZSV first", "ZZSV no company" }, byDate.Where(x => x.Symbol.StartsWith("ZZSV")).Select(x => x.Entry));
+                Assert.Null(byDate.Single(x => x.Symbol == "ZZSVN").CompanyName);
 
                 List<string> dates = Get<List<string>>("headlines/getheadlinedates?token=" + token);
                 Assert.Equal(new[] { day.ToShortDateString(), day.AddDays(-1).ToShortDateString() }, dates.Take(2));
@@ -294,6 +302,12 @@ namespace MarketData.Tests
             Assert.Equal(9, stopLimit.StopPrice);
             Assert.Equal(40, stopLimit.Shares);
             Assert.Equal("STOP", stopLimit.StopType);
+
+            TestDb.Portfolio("insert into stoplimits (symbol,stop_limit,shares,stop_type,active) values ('ZZSVT',7,15,null,1)");
+            StopLimit untyped = Get<StopLimit>("portfolio/getstoplimit?symbol=ZZSVT");
+            Assert.NotNull(untyped);
+            Assert.Equal(7, untyped.StopPrice);
+            Assert.Null(untyped.StopType);
         }
 
         [Fact]
@@ -342,8 +356,13 @@ namespace MarketData.Tests
             Assert.Equal(1 / 13.0, detail.PriceChange, 6);
             Assert.Equal(details.Skip(1).Sum(x => x.Exposure), details[0].Exposure, 6);
 
+            // Another account also holds an open lot of ZZSVG: 5 at 12.
+            TestDb.Portfolio("insert into trades (symbol,trade_date,shares,price,buysell,account,status,commission) values ('ZZSVG',@p0,5,12,'B','ZZSV Other','OPEN',0)", Mon);
             GainLossSummaryItemDetail account = Get<List<GainLossSummaryItemDetail>>("gainloss/getgainlosswithdetail?selectedDate=2019-06-05&account=ZZSV%20Acct").Single(x => x.Symbol == "ZZSVG");
             Assert.Equal(0, account.CurrentGainLoss, 6);
+            Assert.Equal(2, account.Lots);
+            Assert.Equal(40, account.Shares);
+            Assert.Equal(520, account.Exposure);
         }
 
         [Fact]

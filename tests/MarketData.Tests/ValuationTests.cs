@@ -219,6 +219,7 @@ namespace MarketData.Tests
             }
             Near((presentValue - 400) / 100, dcf.StockPriceValuation, 1e-4);
             Assert.Equal(10, dcf.Cashflows.Count);
+            Assert.Equal(DCFValuation.Header.Split(',').Length, dcf.ToString().Split(',').Length);
         }
 
         [Fact]
