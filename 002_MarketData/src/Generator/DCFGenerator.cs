@@ -270,7 +270,7 @@ namespace MarketData.Generator
                     dcfValuation.MarketReturn = Numerics.AnnualReturn(ref closePrices);
                 }
                 else
-                    dcfValuation.MarketReturn = 0.11;
+                    dcfValuation.MarketReturn = DCFValuation.MARKET_RETURN;
                 dcfValuation.CostOfEquity = dcfValuation.RiskFreeRate + dcfValuation.Beta *
                     (dcfValuation.MarketReturn - dcfValuation.RiskFreeRate);
 
@@ -310,7 +310,7 @@ namespace MarketData.Generator
                     dcfValuation.MarketReturn = Numerics.AnnualReturn(ref closePrices);
                 }
                 else
-                    dcfValuation.MarketReturn = 0.11;
+                    dcfValuation.MarketReturn = DCFValuation.MARKET_RETURN;
                 dcfValuation.CostOfEquity = dcfValuation.RiskFreeRate + dcfValuation.Beta *
                     (dcfValuation.MarketReturn - dcfValuation.RiskFreeRate);
 

@@ -276,10 +276,10 @@ namespace MarketData.Generator.MMTrend
                 // the horizon. Inserting at 0 reverses the order in which the dates are visited.
                 foreach (DateTime pricingDate in dma200PricesDates)
                 {
-                    Prices prices200 = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, 200);
-                    if (prices200 == null || prices200.Count < 200)
+                    Prices prices200 = GBPriceCache.GetInstance().GetPrices(symbol, pricingDate, MovingAverageGenerator.DayCount200);
+                    if (prices200 == null || prices200.Count < MovingAverageGenerator.DayCount200)
                         continue;
-                    dma200Prices = MovingAverageGenerator.GenerateMovingAverage(prices200, 200);
+                    dma200Prices = MovingAverageGenerator.GenerateMovingAverage(prices200, MovingAverageGenerator.DayCount200);
                     dma200PricesOverHorizon.Insert(0, dma200Prices[0].AVGPrice);
                 }
                 double[] dma200PricesArr = dma200PricesOverHorizon.ToArray();
