@@ -386,14 +386,12 @@ namespace MarketData.DataAccess
         /// <returns>true if successful</returns>
         private static bool DeleteOption(Option option, MySqlTransaction sqlTransaction)
         {
-            MySqlConnection conn = null;
             MySqlCommand cmd = null;
             string sql = null;
 
             try
             {
                 StringBuilder strSql = new StringBuilder();
-                conn = sqlTransaction.Connection;
 
                 // The row key is symbol, expiration date, strike and type. Those are the same four
                 // values AddOption inserts, so this delete targets exactly the row about to be
@@ -408,7 +406,7 @@ namespace MarketData.DataAccess
                 sql = strSql.ToString();
                 // The command is bound to the caller's transaction, so the delete is committed or
                 // discarded together with the insert that follows it.
-                cmd = new MySqlCommand(sql, conn, sqlTransaction);
+                cmd = new MySqlCommand(sql, sqlTransaction.Connection, sqlTransaction);
                 cmd.CommandTimeout = SqlUtils.COMMAND_TIMEOUT;
 
                 cmd.ExecuteNonQuery();
@@ -425,7 +423,6 @@ namespace MarketData.DataAccess
             finally
             {
                 if (cmd != null) { cmd.Dispose(); cmd = null; }
-                conn = null;
             }
         }
 

@@ -550,7 +550,6 @@ namespace MarketData.DataAccess
         /// </summary>
         public static Boolean RemoveValuation(DateTime valuationDate, MySqlTransaction sqlTransaction)
         {
-            MySqlConnection sqlConnection = null;
             MySqlCommand sqlCommand = null;
             String sql = null;
 
@@ -579,10 +578,6 @@ namespace MarketData.DataAccess
                 if (sqlCommand != null)
                 {
                     sqlCommand.Dispose();
-                }
-                if (sqlConnection != null)
-                {
-                    sqlConnection.Close();
                 }
             }
         }
