@@ -194,6 +194,10 @@ namespace MarketData.Tests
             {
                 Near(ExpectedWacc, DCFGenerator.CalculateWACC("ZZVW", new DateTime(1985, 6, 28)));
                 Assert.True(double.IsNaN(DCFGenerator.CalculateWACC("ZZVW", new DateTime(1985, 5, 31))));
+                // Prices after the as-of date, where the symbol moves against SPY, leave its beta and WACC as they were.
+                StorePrices("SPY", new KeyValuePair<DateTime, double>(new DateTime(1985, 7, 1), 118.5921), new KeyValuePair<DateTime, double>(new DateTime(1985, 8, 1), 106.73289));
+                StorePrices("ZZVW", new KeyValuePair<DateTime, double>(new DateTime(1985, 7, 1), 49.7664), new KeyValuePair<DateTime, double>(new DateTime(1985, 8, 1), 54.74304));
+                Near(ExpectedWacc, DCFGenerator.CalculateWACC("ZZVW", new DateTime(1985, 6, 28)));
             }
             finally { TestDb.Market("delete from yieldcurve where date=@p0", new DateTime(2099, 12, 31)); }
         }

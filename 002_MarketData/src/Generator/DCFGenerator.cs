@@ -300,7 +300,7 @@ namespace MarketData.Generator
             if (prices != null && prices.Count > 0 && pricesMarket != null && pricesMarket.Count > 0)
             {
                 dcfValuation.Beta =
-                    BetaGenerator.Beta(dcfValuation.Symbol, PricingDA.GetLatestDate(dcfValuation.Symbol), 36, true);
+                    BetaGenerator.Beta(dcfValuation.Symbol, asOf, 36, true);
                 dcfValuation.RiskFreeRate = YieldCurveDA.GetRiskFreeRate(asOf);
                 dcfValuation.RiskFreeRate /= 100;
                 if (dcfValuation.UseMarketReturn)
