@@ -39,7 +39,7 @@ namespace MarketData.Tests
             Clear("balancesheet", "ZZDAB");
             Clear("cashflowstatement", "ZZDAB");
             DateTime asOf = new DateTime(2023, 12, 31);
-            Assert.True(BalanceSheetDA.InsertBalanceSheets(new List<BalanceSheet> { new BalanceSheet { Symbol = "ZZDAB", AsOf = asOf, Period = BalanceSheet.PeriodType.Annual, TotalCurrentAssets = 800, TotalLiabilities = 300, PropertyPlantAndEquipment = 400, LongTermDebt = 250 } }));
+            Assert.True(BalanceSheetDA.InsertBalanceSheets(new List<BalanceSheet> { new BalanceSheet { Symbol = "ZZDAB", AsOf = asOf, Period = BalanceSheet.PeriodType.Annual, TotalCurrentAssets = 800, TotalLiabilities = 300, PropertyPlantAndEquipment = 400, LongTermDebt = 250, Goodwill = 30, TotalStockHolderEquity = 500 } }));
             Assert.True(CashflowStatementDA.InsertCashflowStatement(new List<CashflowStatement> { new CashflowStatement { Symbol = "ZZDAB", AsOf = asOf, Period = CashflowStatement.PeriodType.Annual, DepreciationAndAmortization = 50, FreeCashflow = 120 } }));
 
             BalanceSheet balanceSheet = BalanceSheetDA.GetBalanceSheet("ZZDAB", BalanceSheet.PeriodType.Annual);
@@ -50,6 +50,12 @@ namespace MarketData.Tests
             Assert.Null(BalanceSheetDA.GetBalanceSheet("ZZDAB", BalanceSheet.PeriodType.Quarterly));
             CashflowStatement cashflowStatement = CashflowStatementDA.GetCashflowStatement("ZZDAB", CashflowStatement.PeriodType.Annual);
             Assert.Equal(new[] { 50.0, 120 }, new[] { cashflowStatement.DepreciationAndAmortization, cashflowStatement.FreeCashflow });
+            // Goodwill and equity series are tagged as such, not as inventory.
+            TimeSeriesElement goodwill = BalanceSheetDA.GetGoodwill("ZZDAB", BalanceSheet.PeriodType.Annual).Single();
+            TimeSeriesElement equity = BalanceSheetDA.GetTotalStockholderEquity("ZZDAB", BalanceSheet.PeriodType.Annual).Single();
+            Assert.Equal(new[] { TimeSeriesElement.ElementType.OTHER, TimeSeriesElement.ElementType.OTHER }, new[] { goodwill.Type, equity.Type });
+            Assert.Equal(new[] { "Goodwill", "TotalStockholderEquity" }, new[] { goodwill.OtherType, equity.OtherType });
+            Assert.Equal(new[] { 30.0, 500 }, new[] { goodwill.Value, equity.Value });
         }
 
         [Fact]
@@ -182,6 +188,22 @@ namespace MarketData.Tests
             TestDb.Portfolio("delete from cash where account=@p0", "ZZDACASH");
             Assert.True(CashDA.AddTransaction(new CashTransaction { Account = "ZZDACASH", TransactionDate = new DateTime(2024, 6, 3), Description = "deposit", Credit = 100 }));
             Assert.Equal(100, CashDA.GetBalance("ZZDACASH"));
+            // The total counts each account's latest balance once: a second row of 15 adds 15, not 115.
+            double total = CashDA.GetBalance();
+            Assert.True(CashDA.AddTransaction(new CashTransaction { Account = "ZZDACASH", TransactionDate = new DateTime(2024, 6, 4), Description = "deposit", Credit = 15 }));
+            Assert.Equal(total + 15, CashDA.GetBalance(), 6);
+        }
+
+        [Fact]
+        public void UpdatingThePartOfSpeechOfAWordKeepsItsOtherParts()
+        {
+            TestDb.Market("delete from dictionary where word=@p0", "zzrun");
+            Assert.True(DictionaryDA.InsertDictionaryCollection(new DictionaryCollection { new DictionaryElement("zzrun", "verb"), new DictionaryElement("zzrun", "noun") }));
+            Assert.True(DictionaryDA.UpdateDictionaryElement(new DictionaryElement("zzrun", "adjective")));
+
+            List<string> partsOfSpeech = DictionaryDA.GetWord("zzrun").Select(e => e.PartOfSpeech).ToList();
+            Assert.Equal(2, partsOfSpeech.Distinct().Count());
+            Assert.Contains("adjective", partsOfSpeech);
         }
 
         [Fact]
@@ -197,6 +219,11 @@ namespace MarketData.Tests
             AnalystRating rating = Assert.Single(ratings);
             Assert.Null(rating.CompanyName);
             Assert.Equal(new[] { "Zacks", "Upgrades", "Buy" }, new[] { rating.BrokerageFirm, rating.Type, rating.RatingsChange });
+
+            // A rank for the same day that the table can't hold is refused, and the day keeps its stored rank.
+            TestDb.Market("update zacksrank set zacks_rank='3-Hold' where symbol=@p0", "ZZDAZ");
+            Assert.False(ZacksRankDA.InsertZacksRank(new ZacksRank { Symbol = "ZZDAZ", Date = new DateTime(2024, 6, 3), Rank = "2-Buy (upgraded from 3-Hold on estimate revisions)" }));
+            Assert.Equal("3-Hold", ZacksRankDA.GetZacksRank("ZZDAZ").Rank);
         }
 
         [Fact]

@@ -633,9 +633,9 @@ namespace MarketData.DataAccess
 					TimeSeriesElement timeSeriesElement = new TimeSeriesElement();
 					timeSeriesElement.Symbol = sqlDataReader.GetString(0);
 					timeSeriesElement.AsOf = sqlDataReader.GetDateTime(1);
-					// The element type is chosen from the requested period in the same way as in
-					// GetInventory.
-					timeSeriesElement.Type = (period.Equals(BalanceSheet.PeriodType.Quarterly) ? TimeSeriesElement.ElementType.QIn : TimeSeriesElement.ElementType.Inventory);
+					// The enum has no goodwill type, so the element is tagged as OTHER with its name.
+					timeSeriesElement.Type = TimeSeriesElement.ElementType.OTHER;
+					timeSeriesElement.OtherType = "Goodwill";
 					if (sqlDataReader.IsDBNull(2) == false) timeSeriesElement.Value = sqlDataReader.GetDouble(2); else continue;
 					result.Add(timeSeriesElement);
 				}
@@ -688,7 +688,8 @@ namespace MarketData.DataAccess
 					TimeSeriesElement timeSeriesElement = new TimeSeriesElement();
 					timeSeriesElement.Symbol = sqlDataReader.GetString(0);
 					timeSeriesElement.AsOf = sqlDataReader.GetDateTime(1);
-					timeSeriesElement.Type = (period.Equals(BalanceSheet.PeriodType.Quarterly) ? TimeSeriesElement.ElementType.QIn : TimeSeriesElement.ElementType.Inventory);
+					timeSeriesElement.Type = TimeSeriesElement.ElementType.OTHER;
+					timeSeriesElement.OtherType = "TotalStockholderEquity";
 					if (sqlDataReader.IsDBNull(2) == false) timeSeriesElement.Value = sqlDataReader.GetDouble(2); else continue;
 					result.Add(timeSeriesElement);
 				}

@@ -128,9 +128,8 @@ namespace MarketData.DataAccess
         }
 
         /// <summary>
-        /// Returns the sum of the balance column over every row of every account, which is not the
-        /// sum of each account's latest balance. For example, one account with rows 100 and 115
-        /// adds up to 215.
+        /// Returns the sum of each account's latest balance, its row with the highest
+        /// transaction_id. For example, one account with rows 100 and 115 gives 115.
         /// </summary>
         public static double GetBalance()
         {
@@ -142,7 +141,7 @@ namespace MarketData.DataAccess
             {
                 StringBuilder sb = new StringBuilder();
                 sqlConnection = SqlUtils.CreateMySqlConnection(MainDataSource.Instance.LocateDataSource("portfolio_data"));
-                sb.Append("select sum(balance) from cash");
+                sb.Append("select sum(balance) from cash where transaction_id in (select max(transaction_id) from cash group by account)");
                 sqlStatement = sb.ToString();
                 sqlCommand = new MySqlCommand(sqlStatement, sqlConnection);
                 sqlCommand.CommandTimeout = SqlUtils.COMMAND_TIMEOUT;

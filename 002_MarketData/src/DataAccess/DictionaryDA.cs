@@ -253,10 +253,9 @@ namespace MarketData.DataAccess
 
                     sb_Sql.Append("part_of_speech=").Append("@partOfSpeech");
 
-                    // The where clause matches on word only, so every row for this word gets the
-                    // new part of speech, including rows that held a different part of speech;
-                    // after this a word can end up with several identical rows.
-                    sb_Sql.Append(" where word=").Append(SqlUtils.ToSqlString(dictionaryElement.Word));
+                    // Only one row of the word takes the new part of speech, so a word stored with
+                    // several parts of speech keeps the others and gets no identical rows.
+                    sb_Sql.Append(" where word=").Append(SqlUtils.ToSqlString(dictionaryElement.Word)).Append(" limit 1");
 
                     sSQL = sb_Sql.ToString();
 

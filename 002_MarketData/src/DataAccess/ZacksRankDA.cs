@@ -216,15 +216,9 @@ namespace MarketData.DataAccess
                 sqlTransaction = sqlConnection.BeginTransaction(IsolationLevel.ReadCommitted, "");
 
                 // Clears any row for the same symbol and date so the insert cannot leave two rows
-                // for that day. The delete is committed on its own, ahead of the insert, so a
-                // failing insert leaves that day without a row.
+                // for that day. The delete commits with the insert, so a failing insert keeps the
+                // day's stored row.
                 DeleteZacksRank(zacksRank, sqlConnection, sqlTransaction);
-
-                sqlTransaction.Commit();
-
-                // The first transaction is finished, so the insert needs a new one on the same
-                // connection.
-                sqlTransaction = sqlConnection.BeginTransaction();
 
                 StringBuilder sqlBuilder = new StringBuilder();
                 sqlBuilder.Append("insert into zacksrank (symbol,date,zacks_rank,type) ");
